@@ -5,7 +5,6 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using GarageGames.Torque.Sim;
 using GarageGames.Torque.GUI;
@@ -486,7 +485,7 @@ namespace PlatformerStarter
             KeyboardState state = Keyboard.GetState();
 
             // Caps Lock affects letters only. Digits and punctuation check Shift alone.
-            return ( Console.CapsLock || state.IsKeyDown( Keys.LeftShift ) || state.IsKeyDown( Keys.RightShift ) );
+            return ( state.CapsLock || state.IsKeyDown( Keys.LeftShift ) || state.IsKeyDown( Keys.RightShift ) );
         }
 
         protected bool IsShiftDown()

@@ -65,7 +65,7 @@ namespace PlatformerStarter
 
             GUITextStyle DevWindowText = new GUITextStyle();
             DevWindowText.FontType = "arial12";
-            DevWindowText.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+            DevWindowText.TextColor = Color.White;
             DevWindowText.SizeToText = true;
             DevWindowText.Alignment = TextAlignment.Left;
 
@@ -284,11 +284,11 @@ namespace PlatformerStarter
                         // against 0, so it always shows yellow.
                         if (_averageFrameRate >= _previousAverageFrameRate)
                         {
-                            ((_showFPSText.Style as GUITextStyle)).TextColor = Microsoft.Xna.Framework.Graphics.Color.Yellow;
+                            ((_showFPSText.Style as GUITextStyle)).TextColor = Color.Yellow;
                         }
                         if (_averageFrameRate < _previousAverageFrameRate)
                         {
-                            ((_showFPSText.Style as GUITextStyle)).TextColor = Microsoft.Xna.Framework.Graphics.Color.Red;
+                            ((_showFPSText.Style as GUITextStyle)).TextColor = Color.Red;
                         }
                             
                         
@@ -313,11 +313,11 @@ namespace PlatformerStarter
                         // red.
                         if (_averageMemory >= _previousAverageMemory)
                         {
-                            ((_showAvgMemText.Style as GUITextStyle)).TextColor = Microsoft.Xna.Framework.Graphics.Color.Red;
+                            ((_showAvgMemText.Style as GUITextStyle)).TextColor = Color.Red;
                         }
                         if (_averageMemory < _previousAverageMemory)
                         {
-                            ((_showAvgMemText.Style as GUITextStyle)).TextColor = Microsoft.Xna.Framework.Graphics.Color.Yellow;
+                            ((_showAvgMemText.Style as GUITextStyle)).TextColor = Color.Yellow;
                         }
 
                         // Low and high are sampled only when a block ends, not on every tick.

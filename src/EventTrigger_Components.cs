@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GarageGames.Torque.Core;
+using GarageGames.Torque.Sim;
 using GarageGames.Torque.GameUtil;
 using GarageGames.Torque.PlatformerFramework;
 using GarageGames.Torque.T2D;

@@ -442,7 +442,7 @@ namespace PlatformerStarter
         {
             if (FadeAlpha != 0)
             {
-                Color fadeColor = new Color(0,0,0, FadeAlpha);
+                Color fadeColor = new Color((byte)0, (byte)0, (byte)0, FadeAlpha);
                 Rectangle screen = thisPlatform.Screen;
 
                 DrawUtil.RectFill(new Vector2(screen.Left, screen.Top), new Vector2(

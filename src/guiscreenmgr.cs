@@ -5,6 +5,7 @@ using GarageGames.Torque.GameUtil;
 using GarageGames.Torque.Sim;
 using GarageGames.Torque.XNA;
 using GarageGames.Torque.T2D;
+using GarageGames.Torque.PlatformerFramework;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Windows.Forms;
