@@ -17,19 +17,19 @@ namespace GarageGames.Torque.PlatformerFramework
 {
     #region Object types
 
-    /// <summary>The object types the platformer classes tag objects with.</summary>
+    /// <summary>The object types the platformer classes tag objects with, by name ("enemy" is the one Event_ClearObjectCache asks the database for).</summary>
     public static class PlatformerData
     {
-        public static TorqueObjectType ActorObjectType { get { return _type("ActorObjectType"); } }
-        public static TorqueObjectType PlayerObjectType { get { return _type("PlayerObjectType"); } }
-        public static TorqueObjectType EnemyObjectType { get { return _type("EnemyObjectType"); } }
-        public static TorqueObjectType PlatformObjectType { get { return _type("PlatformObjectType"); } }
-        public static TorqueObjectType CollectibleObjectType { get { return _type("CollectibleObjectType"); } }
-        public static TorqueObjectType SpawnedObjectType { get { return _type("SpawnedObjectType"); } }
-        public static TorqueObjectType ActorTriggerObjectType { get { return _type("ActorTriggerObjectType"); } }
-        public static TorqueObjectType PlayerTriggerObjectType { get { return _type("PlayerTriggerObjectType"); } }
-        public static TorqueObjectType EnemyTriggerObjectType { get { return _type("EnemyTriggerObjectType"); } }
-        public static TorqueObjectType DamageTriggerObjecType { get { return _type("DamageTriggerObjectType"); } }
+        public static TorqueObjectType ActorObjectType { get { return _type("actor"); } }
+        public static TorqueObjectType PlayerObjectType { get { return _type("player"); } }
+        public static TorqueObjectType EnemyObjectType { get { return _type("enemy"); } }
+        public static TorqueObjectType PlatformObjectType { get { return _type("platform"); } }
+        public static TorqueObjectType CollectibleObjectType { get { return _type("collectible"); } }
+        public static TorqueObjectType SpawnedObjectType { get { return _type("spawned"); } }
+        public static TorqueObjectType ActorTriggerObjectType { get { return _type("actorTrigger"); } }
+        public static TorqueObjectType PlayerTriggerObjectType { get { return _type("playerTrigger"); } }
+        public static TorqueObjectType EnemyTriggerObjectType { get { return _type("enemyTrigger"); } }
+        public static TorqueObjectType DamageTriggerObjecType { get { return _type("damageTrigger"); } }
 
         private static TorqueObjectType _type(string name)
         {
@@ -418,31 +418,26 @@ namespace GarageGames.Torque.PlatformerFramework
         #region Collision
 
         /// <summary>
-        /// Platform-type objects are solid (their contact is resolved even when the actor's own
-        /// resolve was removed) and give ground contact when the normal points up; other actors keep
-        /// the actor's resolve; anything else (triggers, pickups) is passed through.
+        /// Only platform-type objects are solid: their contact is resolved by ResolveActorCollision
+        /// and gives ground contact when the normal points up. Anything else (actors, spawned
+        /// hitboxes and shots, triggers, pickups) is passed through, so its own callbacks see the overlap.
         /// </summary>
         public virtual void OnCollision(T2DSceneObject ourObject, T2DSceneObject theirObject, T2DCollisionInfo info, ref T2DResolveCollisionDelegate resolve, ref T2DCollisionMaterial physicsMaterial)
         {
-            if (theirObject.TestObjectType(PlatformerData.PlatformObjectType))
+            resolve = null;
+            if (!theirObject.TestObjectType(PlatformerData.PlatformObjectType))
+                return;
+            if (theirObject == _jumpDownPlatform)
             {
-                if (theirObject == _jumpDownPlatform)
-                {
-                    _jumpDownOverlap = true;
-                    resolve = null;
-                    return;
-                }
-                resolve = ResolveActorCollision;
-                bool ground = _gravity >= 0f ? info.Normal.Y <= _maxGroundNormalY : info.Normal.Y >= -_maxGroundNormalY;
-                if (ground)
-                {
-                    _groundContact = theirObject;
-                    _groundSurfaceNormal = info.Normal;
-                }
+                _jumpDownOverlap = true;
+                return;
             }
-            else if (!theirObject.TestObjectType(PlatformerData.ActorObjectType))
+            resolve = ResolveActorCollision;
+            bool ground = _gravity >= 0f ? info.Normal.Y <= _maxGroundNormalY : info.Normal.Y >= -_maxGroundNormalY;
+            if (ground)
             {
-                resolve = null;
+                _groundContact = theirObject;
+                _groundSurfaceNormal = info.Normal;
             }
         }
 
@@ -563,8 +558,8 @@ namespace GarageGames.Torque.PlatformerFramework
         protected virtual void _initAnimationManager() { }
 
         /// <summary>
-        /// Tags the owner as an actor, hooks its collision callbacks, makes it collide with
-        /// platforms and starts it in the air. Health is left as the subclass set it.
+        /// Tags the owner as an actor, hooks OnCollision (which hands out the resolve per contact),
+        /// makes it collide with platforms and starts it in the air. Health is left as the subclass set it.
         /// </summary>
         protected override bool _OnRegister(TorqueObject owner)
         {
@@ -581,7 +576,7 @@ namespace GarageGames.Torque.PlatformerFramework
 
             _actor.SetObjectType(PlatformerData.ActorObjectType, true);
             _actor.Collision.OnCollision = OnCollision;
-            _actor.Collision.ResolveCollision = ResolveActorCollision;
+            _actor.Collision.ResolveCollision = null;
             _actor.Collision.CollidesWith += PlatformerData.PlatformObjectType;
 
             _initAnimationManager();
@@ -762,15 +757,16 @@ namespace GarageGames.Torque.PlatformerFramework
             FSM.Instance.RegisterState<SlideState>(this, "slide");
         }
 
+        /// <summary>Plays the animation from its start (null leaves the sprite with none, not playing).</summary>
         protected void _playAnimation(T2DAnimationData animation)
         {
             T2DAnimatedSprite sprite = _component._animatedSprite;
-            if (animation == null || sprite == null)
+            if (sprite == null)
                 return;
             sprite.AnimationData = animation;
             sprite.PlayAnimation();
             string sound;
-            if (_component._useAnimationManagerSoundEvents && _soundEvents.TryGetValue(animation, out sound))
+            if (animation != null && _component._useAnimationManagerSoundEvents && _soundEvents.TryGetValue(animation, out sound))
                 SoundManager.Instance.PlaySound(_component._soundBank, sound);
         }
 
