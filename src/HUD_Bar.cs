@@ -151,10 +151,8 @@ namespace PlatformerStarter
                     // The player actor is expected to carry an Actor_PlayerComponent. No null
                     // check follows.
                     Actor_PlayerComponent _pComp = rActor.Components.FindComponent<Actor_PlayerComponent>();
-                    // Updates write to the object named "hud", not to Owner, which is the sprite
-                    // set up at creation. Every HUD_Bar therefore drives that same sprite, and it
-                    // must exist.
-                    T2DAnimatedSprite _tAnim = TorqueObjectDatabase.Instance.FindObject<T2DAnimatedSprite>("hud");
+                    // Updates write to Owner, the sprite set up at creation.
+                    T2DAnimatedSprite _tAnim = Owner as T2DAnimatedSprite;
                     int _delta = 0;
                     switch (_barProperty)
                     {
@@ -205,19 +203,21 @@ namespace PlatformerStarter
                                     _barLastValue = _pComp.Lives;
                                 }
                                 // Unlike health and armour, the lives frame is set on every
-                                // refresh, changed or not.
+                                // refresh, changed or not. Cells filled: lives times delta when
+                                // lives were below the frame count, lives over delta otherwise.
+                                int _cells = _barLastValue < _barImage.AnimationFramesList.Count ? _pComp.Lives * _barCellsDelta : _pComp.Lives / _barCellsDelta;
                                 switch (_barCellsDirection)
                                 {
                                     case _enumBarCellsDirection.MaxToMin:
                                         // With 10 frames and delta 3: 3 lives give 10 - 9 - 1 = 0,
                                         // 2 lives give 3, and 0 lives give 9.
-                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp(_barImage.AnimationFramesList.Count - _pComp.Lives * _barCellsDelta - 1,
+                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp(_barImage.AnimationFramesList.Count - _cells - 1,
                                             0, _barImage.AnimationFramesList.Count - 1)));
                                         break;
                                     case _enumBarCellsDirection.MinToMax:
                                         // With delta 3: 3 lives give 8, 2 lives give 5, and 0
                                         // lives give -1, clamped to 0.
-                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp(_pComp.Lives*_barCellsDelta - 1,
+                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp(_cells - 1,
                                             0, _barImage.AnimationFramesList.Count - 1)));
                                         break;
                                 }
@@ -260,18 +260,21 @@ namespace PlatformerStarter
                                     if (slot.ItemName == _barPropertyCustom)
                                     {
                                         _foundItem = true;
+                                        // Cells filled, as for lives: value times delta below the
+                                        // frame count, value over delta otherwise.
+                                        float _cells = slot.MaximumValue < _barImage.AnimationFramesList.Count ? slot.CurrentValue * _barCellsDelta : slot.CurrentValue / _barCellsDelta;
                                         switch (_barCellsDirection)
                                         {
-                                            case _enumBarCellsDirection.MaxToMin:
+                                            case _enumBarCellsDirection.MinToMax:
                                                 // With 10 frames and delta 2, a value of 3 gives 3 *
                                                 // 2 - 1 = 5, clamped to 0..9.
-                                                _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp(slot.CurrentValue * _barCellsDelta - 1,
+                                                _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp(_cells - 1,
                                                     0, _barImage.AnimationFramesList.Count-1)));
                                                 break;
-                                            case _enumBarCellsDirection.MinToMax:
+                                            case _enumBarCellsDirection.MaxToMin:
                                                 // With 10 frames and delta 2, a value of 3 gives 10
                                                 // - 6 - 1 = 3.
-                                                _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp(_barImage.AnimationFramesList.Count - (_barCellsDelta * slot.CurrentValue) - 1,
+                                                _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp(_barImage.AnimationFramesList.Count - _cells - 1,
                                                     0, _barImage.AnimationFramesList.Count-1)));
                                                 break;
                                         }

@@ -301,9 +301,10 @@ namespace PlatformerStarter
         public void ProcessTick(Move move, float elapsed)
         {
             // Until a player actor exists, the timer does not attach its GUI, count, end or post
-            // events. The GUI is put on the canvas on the first tick that has an actor.
+            // events. The GUI is put on the canvas on the first tick that has an actor. A timer
+            // registered before the player has no GUI and stays idle, as HUD_Numbers does.
             T2DSceneObject actor = Game.Instance.GetPlayerActor(false);
-            if (actor != null)
+            if (actor != null && GUI != null)
             {
                 if (GUI.Folder == null)
                 {

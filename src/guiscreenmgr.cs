@@ -224,11 +224,10 @@ namespace PlatformerStarter
         }
         private void OnSceneUnloaded(string sceneFile, TorqueSceneData scene)
         {
-            // Resets every fade field so the next scene starts with no fade-out pending and no
-            // hold.
+            // Resets the fade fields so the next scene starts with no fade-out pending and no
+            // hold; the fade-in duration is kept for the next scene's fade-in.
             _duration = 0;
             _fadeOutDuration = 0;
-            _fadeInDuration = 0;
             _fadeOutStartTime = 0;
             _fadeOutEndTime = float.MaxValue;
             _fadeInStartTime = 0;
@@ -237,7 +236,7 @@ namespace PlatformerStarter
 
             // trigger the new scene to load
             _bLoadNewScene = true;
-            // Starts the fade-in timing here; the fade durations were just set to zero.
+            // Starts the fade-in timing here, with the fade-in duration the caller last set.
             StartFade();
             _bBetweenScenes = true;
         }
@@ -245,8 +244,9 @@ namespace PlatformerStarter
         {
             float time = Game.Instance.Time;
             // With a zero duration this divides by zero; the result is infinity or NaN, not an
-            // exception.
-            float ratio= ((time-_fadeInStartTime) / (1000.0f * _fadeInDuration));
+            // exception. The start lies a millisecond ahead, so the first ratio is held at 0
+            // (black) rather than going negative and wrapping the alpha byte to 1.
+            float ratio= Math.Max(0f, (time-_fadeInStartTime) / (1000.0f * _fadeInDuration));
             if (ratio > 1)
             {
                 Game.Instance.FadeAlpha = 0;
