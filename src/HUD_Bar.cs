@@ -232,15 +232,14 @@ namespace PlatformerStarter
                                 switch (_barCellsDirection)
                                 {
                                     case _enumBarCellsDirection.MaxToMin:
-                                        // The frame is rounded but not clamped, so it must already
-                                        // fall in 0..Count-1. With 10 frames and delta 5, armour
-                                        // 30 gives 10 - 6 = 4.
-                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(Math.Round(_barImage.AnimationFramesList.Count - _pComp.Armor / (float)_barCellsDelta)));
+                                        // The frame is rounded and clamped to 0..Count-1. With 10
+                                        // frames and delta 5, armour 30 gives 10 - 6 = 4.
+                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp((float)Math.Round(_barImage.AnimationFramesList.Count - _pComp.Armor / (float)_barCellsDelta), 0, _barImage.AnimationFramesList.Count - 1)));
                                                break;
                                     case _enumBarCellsDirection.MinToMax:
-                                        // With delta 5, armour 30 gives 6 - 1 = 5. Math.Round
-                                        // rounds halves to even.
-                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(Math.Round(_pComp.Armor / (float)_barCellsDelta - 1)));
+                                        // With delta 5, armour 30 gives 6 - 1 = 5, and armour 0
+                                        // gives -1, clamped to 0. Math.Round rounds halves to even.
+                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp((float)Math.Round(_pComp.Armor / (float)_barCellsDelta - 1), 0, _barImage.AnimationFramesList.Count - 1)));
                                         break;
                                 }
                             }

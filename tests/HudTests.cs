@@ -154,17 +154,21 @@ namespace PlatformerStarter.Tests
         {
             Actor_PlayerComponent mel = Host.PlacePlayer(_game);
             mel.Lives = 20;
+            mel.Armor = 50;
             T2DAnimatedSprite health = PlaceBar(Bar._enumBarTypes.Health, Bar._enumBarCellsDirection.MaxToMin, null);
             T2DAnimatedSprite lives = PlaceBar(Bar._enumBarTypes.Lives, Bar._enumBarCellsDirection.MinToMax, null);
+            T2DAnimatedSprite armor = PlaceBar(Bar._enumBarTypes.Armor, Bar._enumBarCellsDirection.MinToMax, null);
             Assert.Equal(0, health.CurrentFrame);
             Assert.Equal(9, lives.CurrentFrame);
+            Assert.Equal(9, armor.CurrentFrame);
 
-            mel.SetHealth(70);
+            mel.TakeDamage(80, null);  // the armour takes 50
             mel.Lives = 10;
             _game.Tick(8);
             Assert.Equal(3, health.CurrentFrame);  // 10 frames - 70 / 10 per frame
             Assert.Equal(4, lives.CurrentFrame);   // 10 lives / 2 per frame - 1
-            Host.Remove(health, lives);
+            Assert.Equal(0, armor.CurrentFrame);
+            Host.Remove(health, lives, armor);
         }
 
         [Fact]
