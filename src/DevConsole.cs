@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -652,6 +653,13 @@ namespace PlatformerStarter
             // holding two buttons fires only one binding.
             keyName = keyName.TrimStart('{');
             keyName = keyName.TrimEnd('}');
+            // MonoGame's text is "[GamePadButtons: A=1, B=0, ...]" for the buttons and four digits
+            // (Left, Up, Right, Down) for the D-pad; the first pressed item is put in XNA's form.
+            Match pressed = Regex.Match(keyName, @"^\[gamepadbuttons:.*?(\w+)=1");
+            if (pressed.Success)
+                keyName = "buttons:" + pressed.Groups[1].Value;
+            else if (Regex.IsMatch(keyName, "^[01]{4}$"))
+                keyName = "dpad:" + new string[] { "left", "up", "right", "down" }[keyName.IndexOf('1')];
 
             string[] keyArgs = keyName.Split(':');
 
