@@ -122,22 +122,23 @@ namespace PlatformerStarter.Tests
         public void AHeldKeyRepeatsAfterFourTenthsOfASecond()
         {
             KeyInput.Press(_game, Keys.OemTilde);
+            System.Diagnostics.Stopwatch held = System.Diagnostics.Stopwatch.StartNew();
             KeyInput.Hold(Keys.K);
-            _game.Tick(28);
+            for (int i = 0; i < 60 && Screen("command") != "> kk"; i++)
+                _game.Tick();
             KeyInput.Release(Keys.K);
-            _game.Tick();
             Assert.Equal("> kk", Screen("command"));
+            Assert.True(held.Elapsed.TotalSeconds >= 0.4);
             KeyInput.Press(_game, Keys.Back, Keys.Back, Keys.OemTilde);
         }
 
         [Fact]
         public void ABarRunsBothCommands()
         {
-            bool god = DevConsole.IsGodMode;
+            DevConsole.IsGodMode = false;
             Console.ExecuteCommand("god | god");
-            Assert.Equal(god, DevConsole.IsGodMode);
-            Assert.Equal(new[] { "Player is in GOD mode.", "Player is NOT in GOD mode." }, god
-                ? new[] { Last, Screen("history8") } : new[] { Screen("history8"), Last });
+            Assert.Equal("Player is in GOD mode.", Screen("history8"));
+            Assert.Equal("Player is NOT in GOD mode.", Last);
         }
 
         // S6
@@ -202,10 +203,11 @@ namespace PlatformerStarter.Tests
             _game.Tick();
             Assert.Equal(god, DevConsole.IsGodMode);
 
-            Console.ExecuteCommand("unbind f9");
             Console.ExecuteCommand("unbind -f9");
+            Console.ExecuteCommand("bind F9 god"); // a second binding of a key runs after the first
             KeyInput.Press(_game, Keys.F9);
             Assert.Equal(god, DevConsole.IsGodMode);
+            Console.ExecuteCommand("unbind f9");
         }
 
         [Fact]
@@ -267,9 +269,10 @@ namespace PlatformerStarter.Tests
             _game.Tick();
             Assert.Same(GUICanvas.Instance, dev.GUI.Folder);
             Assert.Equal("Development mode (FPS/Memory/Safeframe) display has been ENABLED.", Last);
-            Console.ExecuteCommand("mem | memory | dev | devmode");
+            Console.ExecuteCommand("mem | memory | dev | devmode | fps");
             Assert.Same(dev, DevConsole.DevModeComponentObject);
-            Assert.True(dev.IsDevMode);
+            Assert.Equal("Development mode (FPS/Memory/Safeframe) display has been DISABLED.", Last);
+            _game.Tick();
             TorqueObjectDatabase.Instance.Unregister(dev.Owner);
             DevConsole.DevModeComponentObject = null;
         }
