@@ -286,6 +286,7 @@ namespace PlatformerStarter.Tests
             Directory.CreateDirectory("data/levels");
             File.WriteAllText("data/levels/s6level.txscene", "");
             T2DSceneObject old = _game.Place<T2DSceneObject>("s6old", Vector2.Zero);
+            Game.Instance.GUIScreenMgr.FadeInDuration = 0;
             Console.ExecuteCommand("loadscene s6level");
             _game.Tick(3);
             File.Delete("data/levels/s6level.txscene");
