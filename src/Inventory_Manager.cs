@@ -295,10 +295,10 @@ namespace PlatformerStarter
                 switch (p.InventoryItem)
                 {
                     case Pickup_Player.PlayerInventoryModifier._playerPickupProperties.Health:
-                        // Negative modifiers go to TakeDamage, zero and positive ones to
-                        // HealDamage; both receive the modifier as given.
+                        // Negative modifiers go to TakeDamage as a positive amount, zero and
+                        // positive ones to HealDamage.
                         if (p.Modifier < 0)
-                            tActor.Components.FindComponent<ActorComponent>().TakeDamage(p.Modifier, null);
+                            tActor.Components.FindComponent<ActorComponent>().TakeDamage(-p.Modifier, null);
                         else
                             tActor.Components.FindComponent<ActorComponent>().HealDamage(p.Modifier, null);
                         break;

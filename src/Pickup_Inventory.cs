@@ -148,19 +148,23 @@ namespace PlatformerStarter
 
         public virtual void ResolveCollision(T2DSceneObject ourObject, T2DSceneObject theirObject)
         {
-            // While PlayerOnly is set, every contact that is not the player returns here, before
-            // the landing and trigger checks.
-            if (!theirObject.TestObjectType(PlatformerData.PlayerObjectType))
-                if (_playerOnly)
-                    return;
-            // Stops at most once, on the first platform contact while falling.
+            // Stops at most once, on the first platform contact while falling; a platform never
+            // collects it.
             if (theirObject.TestObjectType(PlatformerData.PlatformObjectType))
+            {
                 if (_pickup.Physics != null)
                     if (_falling == true)
                     {
                         ourObject.Physics.Velocity = Vector2.Zero;
                         _falling = false;
                     }
+                return;
+            }
+            // While PlayerOnly is set, every other contact that is not the player returns here,
+            // before the trigger checks.
+            if (!theirObject.TestObjectType(PlatformerData.PlayerObjectType))
+                if (_playerOnly)
+                    return;
 
             // With SelectedOnly, only objects matching _triggerWith collect the item.
             if (_triggerType == TriggerType.SelectedOnly)

@@ -139,14 +139,18 @@ namespace PlatformerStarter
 
         public virtual void ResolveCollision(T2DSceneObject ourObject, T2DSceneObject theirObject)
         {
-            // Stops at most once, on the first platform contact while falling.
+            // Stops at most once, on the first platform contact while falling; a platform never
+            // collects it.
             if (theirObject.TestObjectType(PlatformerData.PlatformObjectType))
+            {
                 if (_pickup.Physics != null)
                     if (_falling == true)
                     {
                         ourObject.Physics.Velocity = Vector2.Zero;
                         _falling = false;
                     }
+                return;
+            }
 
             // With SelectedOnly, only objects matching _triggerWith collect the item.
             if (_triggerType == TriggerType.SelectedOnly)
