@@ -48,6 +48,7 @@ namespace PlatformerStarter {
             // A LoopTime of exactly -1 disables the timeout, though the Distance variable is still
             // updated below.
             if (_cueSound != null && _loopTime != -1.0f && _cueSound.IsPlaying) { // Make sure the sound is playing
+                _cueSound.SetVariable("Distance", _getDistanceToPlayer());
                 // Counts ticks, not seconds, and the elapsed argument is ignored. The limit
                 // assumes 30 ticks per second, so LoopTime 2.0 stops after 60 ticks.
                 _currentTime += 1;
@@ -55,9 +56,6 @@ namespace PlatformerStarter {
                     _stopSound();
                     _currentTime = 0;
                 }
-                // After _stopSound has run _cueSound is null, so this line throws on the tick the
-                // sound stops.
-                _cueSound.SetVariable("Distance", _getDistanceToPlayer());
             }
             return;
         }

@@ -22,7 +22,7 @@ namespace GarageGames.Torque.PlatformerFramework
     {
         public static TorqueObjectType ActorObjectType { get { return _type("ActorObjectType"); } }
         public static TorqueObjectType PlayerObjectType { get { return _type("PlayerObjectType"); } }
-        public static TorqueObjectType EnemyObjectType { get { return _type("EnemyObjectType"); } }
+        public static TorqueObjectType EnemyObjectType { get { return _type("enemy"); } }
         public static TorqueObjectType PlatformObjectType { get { return _type("PlatformObjectType"); } }
         public static TorqueObjectType CollectibleObjectType { get { return _type("CollectibleObjectType"); } }
         public static TorqueObjectType SpawnedObjectType { get { return _type("SpawnedObjectType"); } }

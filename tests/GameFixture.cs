@@ -22,11 +22,14 @@ namespace PlatformerStarter.Tests
             Game.RunOneFrame();
         }
 
-        /// <summary>Advances the running game by a number of frames.</summary>
+        /// <summary>Advances the running game by a number of frames, one update each (time spent between calls is not caught up).</summary>
         public void Tick(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
+            {
+                Game.ResetElapsedTime();
                 Game.Tick();
+            }
         }
 
         /// <summary>Does the host's part: names the object, adds the components and registers it.</summary>

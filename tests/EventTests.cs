@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Xunit;
+using GarageGames.Torque.Core;
+using GarageGames.Torque.Materials;
+using GarageGames.Torque.MathUtil;
+using GarageGames.Torque.PlatformerFramework;
+using GarageGames.Torque.T2D;
+
+namespace PlatformerStarter.Tests
+{
+    /// <summary>E1-E23: the event manager, the listeners and the triggers, placed from code.</summary>
+    [Collection("Game")]
+    public class EventTests : IDisposable
+    {
+        private readonly GameFixture _game;
+        private readonly List<T2DSceneObject> _placed = new List<T2DSceneObject>();
+        private readonly List<IEvent_ListenerComponent> _before;
+
+        public EventTests(GameFixture game)
+        {
+            _game = game;
+            _before = new List<IEvent_ListenerComponent>(Events.GetListeners());
+        }
+
+        private static EventManager Events { get { return Game.Instance.EventManager; } }
+
+        /// <summary>Unregisters what the test placed and every listener it left registered.</summary>
+        public void Dispose()
+        {
+            foreach (T2DSceneObject o in _placed)
+                TorqueObjectDatabase.Instance.Unregister(o);
+            foreach (IEvent_ListenerComponent l in Events.GetListeners())
+                if (!_before.Contains(l))
+                    Events.UnregisterListener(l);
+            _game.Tick(2);
+        }
+
+        private T Place<T>(string name, Vector2 position, params TorqueComponent[] components) where T : T2DSceneObject, new()
+        {
+            T obj = _game.Place<T>(name, position, components);
+            _placed.Add(obj);
+            return obj;
+        }
+
+        /// <summary>A listener on an object of its own that notes "+" (OnTriggered), "=" (ReTriggered) and "-" (UnTriggered).</summary>
+        private List<string> Listen(bool all, params string[] events)
+        {
+            List<string> log = new List<string>();
+            Event_ListenerComponent l = new Event_ListenerComponent();
+            l.Events = new List<string>(events);
+            l.TriggerWhenALLEventsRaised = all;
+            l.OnTriggered = s => log.Add("+");
+            l.ReTriggered = s => log.Add("=");
+            l.UnTriggered = s => log.Add("-");
+            Place<T2DSceneObject>(null, Vector2.Zero, l);
+            return log;
+        }
+
+        private List<string> Listen(params string[] events) { return Listen(false, events); }
+
+        /// <summary>What the game writes to standard output (played sounds) while it runs the ticks.</summary>
+        private string Output(int ticks)
+        {
+            TextWriter old = Console.Out;
+            StringWriter w = new StringWriter();
+            Console.SetOut(w);
+            try { _game.Tick(ticks); }
+            finally { Console.SetOut(old); }
+            return w.ToString();
+        }
+
+        private static T2DAnimationData Anim(int frames)
+        {
+            T2DAnimationData a = new T2DAnimationData();
+            a.AnimationDuration = frames / 10f;
+            for (int i = 0; i < frames; i++)
+                a.AnimationFramesList.Add(new RectangleF(i, 0, 1, 1));
+            return a;
+        }
+
+        // ---- E1 EventManager and the listener base
+
+        [Fact]
+        public void OneOffEventsArriveOnceAndPermanentOnesUntilKilled()
+        {
+            List<string> log = Listen("e1", "e1p");
+            Events.PostEvent("e1");
+            _game.Tick(2);
+            Assert.Equal(new[] { "+", "-" }, log);
+
+            log.Clear();
+            DevConsole.Command("event e1p perm");
+            _game.Tick(2);
+            DevConsole.Command("event e1p killperm");
+            _game.Tick(2);
+            Assert.Equal(new[] { "+", "=", "-" }, log);
+        }
+
+        [Fact]
+        public void AllModeWaitsForEveryEventAndUnregisterWaitsForTheNextTick()
+        {
+            List<string> log = Listen(true, "a1", "a2");
+            Events.PostEvent("a1");
+            _game.Tick();
+            Assert.Empty(log);
+            Events.PostEvent("a1");
+            Events.PostEvent("a2");
+            _game.Tick();
+            Assert.Equal(new[] { "+" }, log);
+
+            // a listener dropping itself while the batch is handed out
+            int calls = 0;
+            Event_ListenerComponent self = new Event_ListenerComponent();
+            self.Events.Add("once");
+            self.OnTriggered = l => { calls++; Events.UnregisterListener(l); };
+            Place<T2DSceneObject>(null, Vector2.Zero, self);
+            Events.PostEvent("once");
+            _game.Tick(2);
+            Events.PostEvent("once");
+            _game.Tick();
+            Assert.Equal(1, calls);
+            Assert.False(Events.HasListener(self));
+        }
+
+        // ---- E2-E4
+
+        [Fact]
+        public void GenericListenerPostsGotItAndTogglesMelsDrain()
+        {
+            bool drain = MelAuraComponent._tickDown;
+            List<string> gotIt = Listen("GOT IT");
+            Event_GenericListener g = new Event_GenericListener();
+            g.Events.Add("e2");
+            Place<T2DSceneObject>(null, Vector2.Zero, g);
+
+            Events.PostEvent("e2");
+            _game.Tick(2);
+            Assert.Equal("+", gotIt[0]);
+            Assert.Contains("Couldn't Find Mel to enable tickdown!", StartTests.ReadLog());
+            Assert.Equal(drain, MelAuraComponent._tickDown);
+
+            Place<T2DSceneObject>("mel", Vector2.Zero, new MelAuraComponent());
+            Events.PostEvent("e2");
+            _game.Tick(2);
+            Assert.Equal(!drain, MelAuraComponent._tickDown);
+            MelAuraComponent._tickDown = drain;
+        }
+
+        [Fact]
+        public void ClearObjectCacheDeletesOnlyEnemies()
+        {
+            Event_ClearObjectCache clear = new Event_ClearObjectCache();
+            clear.Events.Add("e3");
+            Place<T2DSceneObject>(null, Vector2.Zero, clear);
+            T2DSceneObject enemy = Place<T2DSceneObject>("e3enemy", Vector2.Zero);
+            enemy.SetObjectType(PlatformerData.EnemyObjectType, true);
+            T2DSceneObject other = Place<T2DSceneObject>("e3other", Vector2.Zero);
+
+            Events.PostEvent("e3");
+            _game.Tick();
+            Assert.False(enemy.IsRegistered);
+            Assert.True(other.IsRegistered);
+        }
+
+        [Fact]
+        public void ConsoleCommandListenerRunsItsLinesInOrder()
+        {
+            List<string> done = Listen("e4done");
+            Event_ConsoleCommandListener cmd = new Event_ConsoleCommandListener();
+            cmd.Events.Add("e4");
+            cmd.ConsoleCommands = new List<string> { "nosuchcmd", "event e4done" };
+            Place<T2DSceneObject>(null, Vector2.Zero, cmd);
+
+            Events.PostEvent("e4");
+            _game.Tick(2);
+            Assert.Equal(new[] { "+" }, done);
+            Assert.Contains("Invalid argument 'nosuchcmd'", StartTests.ReadLog());
+        }
+
+        // ---- E5 ControlAnimation, E17 SwapAnimation, E18 SwapMaterial
+
+        [Fact]
+        public void ControlAnimationParksTheSpriteAndPlaysOrStopsItOnEvents()
+        {
+            Event_ControlAnimationListener.ControlUnit play = new Event_ControlAnimationListener.ControlUnit();
+            play.Events.Add("e5play");
+            play.AnimationAction = Event_ControlAnimationListener.ControlUnit.AnimationControls.Loop;
+            Event_ControlAnimationListener.ControlUnit stop = new Event_ControlAnimationListener.ControlUnit();
+            stop.Events.Add("e5stop");
+            stop.AnimationAction = Event_ControlAnimationListener.ControlUnit.AnimationControls.Stop;
+            Event_ControlAnimationListener control = new Event_ControlAnimationListener();
+            control.ControlUnits = new List<Event_ControlAnimationListener.ControlUnit> { play, stop };
+            T2DAnimatedSprite sprite = new T2DAnimatedSprite();
+            sprite.AnimationData = Anim(4);
+            sprite.Components.AddComponent(control);
+            TorqueObjectDatabase.Instance.Register(sprite);
+            _placed.Add(sprite);
+
+            _game.Tick(10);
+            Assert.Equal(0, sprite.CurrentFrame);
+            Events.PostEvent("e5play");
+            _game.Tick(10);
+            Assert.NotEqual(0, sprite.CurrentFrame);
+            Events.PostEvent("e5stop");
+            _game.Tick(2);
+            int frame = sprite.CurrentFrame;
+            _game.Tick(10);
+            Assert.Equal(frame, sprite.CurrentFrame);
+        }
+
+        [Fact]
+        public void SwapAnimationTogglesBetweenItsAnimationAndTheDefault()
+        {
+            T2DAnimationData first = Anim(2), second = Anim(3);
+            Event_SwapAnimationListener.AnimationUnit unit = new Event_SwapAnimationListener.AnimationUnit();
+            unit.Events.Add("e17");
+            unit.AnimationToSwap = second;
+            Event_SwapAnimationListener swap = new Event_SwapAnimationListener();
+            swap.AnimationUnits.Add(unit);
+            T2DAnimatedSprite sprite = new T2DAnimatedSprite();
+            sprite.AnimationData = first;
+            sprite.Components.AddComponent(swap);
+            TorqueObjectDatabase.Instance.Register(sprite);
+            _placed.Add(sprite);
+
+            Events.PostEvent("e17");
+            _game.Tick(2);
+            Assert.Same(second, sprite.AnimationData);
+            Events.PostEvent("e17");
+            _game.Tick(2);
+            Assert.Same(first, sprite.AnimationData);
+        }
+
+        [Fact]
+        public void SwapMaterialSwapsOnceThenStopsListening()
+        {
+            RenderMaterial start = new RenderMaterial(), other = new RenderMaterial();
+            Event_SwapMaterialListener.MaterialUnit unit = new Event_SwapMaterialListener.MaterialUnit();
+            unit.Events.Add("e18");
+            unit.MaterialToSwap = other;
+            Event_SwapMaterialListener swap = new Event_SwapMaterialListener();
+            swap.MaterialUnits.Add(unit);
+            T2DStaticSprite sprite = new T2DStaticSprite();
+            sprite.Material = start;
+            sprite.Components.AddComponent(swap);
+            TorqueObjectDatabase.Instance.Register(sprite);
+            _placed.Add(sprite);
+
+            Events.PostEvent("e18");
+            _game.Tick(2);
+            Assert.Same(other, sprite.Material);
+            Assert.False(Events.HasListener(unit));
+        }
+
+        // ---- E6 Counter, E7 KillObject, E8 KillPlayer
+
+        [Fact]
+        public void CounterPostsItsEventsOnTheNthTriggerAndStartsAgain()
+        {
+            List<string> counted = Listen("e6done");
+            Event_CounterListener counter = new Event_CounterListener();
+            counter.Events.Add("e6");
+            counter.TriggerCount = 2;
+            counter.PostedEvents = new List<string> { "", "e6done" };
+            Place<T2DSceneObject>(null, Vector2.Zero, counter);
+
+            for (int i = 0; i < 4; i++)
+            {
+                Events.PostEvent("e6");
+                _game.Tick(2);
+            }
+            Assert.Equal(new[] { "+", "-", "+" }, counted);
+        }
+
+        [Fact]
+        public void KillObjectListenerDeletesItsTarget()
+        {
+            T2DSceneObject target = Place<T2DSceneObject>("e7target", Vector2.Zero);
+            Event_KillObjectListener kill = new Event_KillObjectListener();
+            kill.Events.Add("e7");
+            Place<T2DSceneObject>(null, Vector2.Zero, kill);
+            Events.PostEvent("e7");
+            _game.Tick(2);
+            Assert.True(target.IsRegistered);
+
+            kill.SceneObjectToKill = target;
+            Events.PostEvent("e7");
+            _game.Tick(2);
+            Assert.False(target.IsRegistered);
+        }
+
+        // ---- E9 Sound, E10 LoopingSound, E11 Music, E16 SpawnObject
+
+        [Fact]
+        public void SoundListenersPlayTheirCues()
+        {
+            Event_SoundListener sound = new Event_SoundListener();
+            sound.Events.Add("e9");
+            sound.SoundToPlay.Add("boom");
+            Event_LoopingSoundListener loop = new Event_LoopingSoundListener();
+            loop.Events.Add("e10");
+            loop.SoundToPlay.Add("hum");
+            loop.LoopTime = 1;
+            Event_MusicListener music = new Event_MusicListener();
+            music.Events.Add("e11");
+            music.MusicToPlay.Add("theme");
+            Place<T2DSceneObject>(null, Vector2.Zero, sound, loop, music);
+
+            Events.PostEvent("e9");
+            Events.PostEvent("e10");
+            Events.PostEvent("e11");
+            string played = Output(2);
+            Assert.Contains("sound: data\\sounds\\general boom", played);
+            Assert.Contains("sound: data\\sounds\\general hum", played);
+            Assert.Contains(" theme", played);
+            Events.PostEvent("e11");
+            Assert.DoesNotContain("theme", Output(2));
+            Game.Instance.StopMusic();
+            DevConsole.Instance.HideLog();
+        }
+    }
+}
