@@ -292,6 +292,30 @@ namespace PlatformerStarter.Tests
             Assert.False(target.IsRegistered);
         }
 
+        [Fact]
+        public void KillPlayerListenerKillsThePlayerUnlessGodModeIsOn()
+        {
+            Event_KillPlayerListener kill = new Event_KillPlayerListener();
+            kill.Events.Add("e8");
+            Place<T2DSceneObject>(null, Vector2.Zero, kill);
+            Events.PostEvent("e8");
+            _game.Tick(2);
+            Assert.Contains("EVENT_KILLPLAYERLISTENER: no player object found to kill", StartTests.ReadLog());
+
+            T2DAnimatedSprite mel = Place<T2DAnimatedSprite>("mel", Vector2.Zero, new T2DPhysicsComponent(), new T2DCollisionComponent(), new Actor_PlayerComponent(), new MelAuraComponent());
+            Actor_PlayerComponent player = mel.Components.FindComponent<Actor_PlayerComponent>();
+            int lives = player.Lives;
+            Assert.Same(mel, Game.Instance.GetPlayerActor(false));
+            DevConsole.Command("god");
+            Events.PostEvent("e8");
+            _game.Tick(2);
+            DevConsole.Command("god");
+            Assert.Equal(lives, player.Lives);
+            Events.PostEvent("e8");
+            _game.Tick(2);
+            Assert.Equal(lives - 1, player.Lives);
+        }
+
         // ---- E9 Sound, E10 LoopingSound, E11 Music, E16 SpawnObject
 
         [Fact]
@@ -320,6 +344,100 @@ namespace PlatformerStarter.Tests
             Assert.DoesNotContain("theme", Output(2));
             Game.Instance.StopMusic();
             DevConsole.Instance.HideLog();
+        }
+
+        [Fact]
+        public void SpawnObjectListenerClonesItsTemplateAtTheOwnerOncePerTrigger()
+        {
+            T2DSceneObject template = new T2DSceneObject();
+            template.Components.AddComponent(new T2DPhysicsComponent());
+            Event_SpawnObjectListener spawn = new Event_SpawnObjectListener();
+            spawn.Events.Add("e16");
+            spawn.SpawnDirection = new Vector2(1, 0);
+            spawn.SpawnForce = 5;
+            spawn.SpawnSound.Add("pop");
+            Place<T2DSceneObject>(null, new Vector2(5, 5), spawn);
+            Events.PostEvent("e16");
+            Assert.DoesNotContain("pop", Output(3));
+
+            spawn.SceneObjectToSpawn = template;
+            Events.PostEvent("e16");
+            Assert.Contains("sound: data\\sounds\\general pop", Output(4));
+            List<T2DSceneObject> spawned = TorqueObjectDatabase.Instance.FindObjects<T2DSceneObject>().FindAll(o => o.TestObjectType(PlatformerData.SpawnedObjectType));
+            _placed.AddRange(spawned);
+            Assert.Single(spawned);
+            Assert.Equal(new Vector2(5, 0), spawned[0].Physics.Velocity);
+            Assert.InRange(spawned[0].Position.X, 5.01f, 5.5f);
+            Assert.False(template.IsRegistered);
+        }
+
+        // ---- E12 ExitGame, E13 ParticleEffect, E14 Rumble, E15 Score
+
+        [Fact]
+        public void ExitGameListenerAsksTheGameToExit()
+        {
+            int exits = 0;
+            EventHandler<ExitingEventArgs> cancel = (o, e) => { exits++; e.Cancel = true; };
+            Game.Instance.Exiting += cancel;
+            Event_ExitGameListener exit = new Event_ExitGameListener();
+            exit.Events.Add("e12");
+            Place<T2DSceneObject>(null, Vector2.Zero, exit);
+            Events.PostEvent("e12");
+            _game.Tick(2);
+            Game.Instance.Exiting -= cancel;
+            Assert.Equal(1, exits);
+        }
+
+        [Fact]
+        public void ParticleEffectListenerTogglesOrKillsItsEffect()
+        {
+            Event_ParticleEffectListener toggle = new Event_ParticleEffectListener();
+            toggle.Events.Add("e13");
+            toggle.ParticleEffectModifier = Event_ParticleEffectListener._enumFX.Toggle;
+            T2DParticleEffect fx = Place<T2DParticleEffect>(null, Vector2.Zero, toggle);
+            Event_ParticleEffectListener kill = new Event_ParticleEffectListener();
+            kill.Events.Add("e13");
+            kill.ParticleEffectModifier = Event_ParticleEffectListener._enumFX.Kill;
+            T2DParticleEffect doomed = Place<T2DParticleEffect>(null, Vector2.Zero, kill);
+            Event_ParticleEffectListener stray = new Event_ParticleEffectListener();
+            stray.Events.Add("e13");
+            Place<T2DSceneObject>(null, Vector2.Zero, stray);
+
+            Events.PostEvent("e13");
+            _game.Tick(2);
+            Assert.False(fx.EffectPlaying);
+            Assert.False(doomed.IsRegistered);
+            Events.PostEvent("e13");
+            _game.Tick(2);
+            Assert.True(fx.EffectPlaying);
+        }
+
+        [Fact]
+        public void RumbleUnitRumblesForItsDuration()
+        {
+            Event_RumbleListener.RumbleUnit unit = new Event_RumbleListener.RumbleUnit();
+            unit.Events.Add("e14");
+            unit.Duration = 0.05f;
+            Event_RumbleListener rumble = new Event_RumbleListener();
+            rumble.RumbleUnits.Add(unit);
+            Place<T2DSceneObject>(null, Vector2.Zero, rumble);
+            Events.PostEvent("e14");
+            _game.Tick(2);
+            Assert.True(unit.IsRumbling());
+            _game.Tick(5);
+            Assert.False(unit.IsRumbling());
+        }
+
+        [Fact]
+        public void ScoreListenerPostsMe2()
+        {
+            List<string> me2 = Listen("Me2!");
+            Event_ScoreListener score = new Event_ScoreListener();
+            score.Events.Add("e15");
+            Place<T2DSceneObject>(null, Vector2.Zero, score);
+            Events.PostEvent("e15");
+            _game.Tick(2);
+            Assert.Equal(new[] { "+" }, me2);
         }
     }
 }
