@@ -18,6 +18,7 @@ namespace PlatformerStarter.Tests
         private readonly GameFixture _game;
         private readonly List<T2DSceneObject> _placed = new List<T2DSceneObject>();
         private readonly List<IEvent_ListenerComponent> _before;
+        private ActorController _controller;
 
         public EventTests(GameFixture game)
         {
@@ -35,6 +36,13 @@ namespace PlatformerStarter.Tests
             foreach (IEvent_ListenerComponent l in Events.GetListeners())
                 if (!_before.Contains(l))
                     Events.UnregisterListener(l);
+            if (_controller != null)
+            {
+                // the player's controller, made by the player's registration, and the saved player go too
+                TorqueObjectDatabase.Instance.Unregister(_controller);
+                Game.Instance.Players.Remove(_controller);
+                Game.Instance.SavedPlayers.Clear();
+            }
             _game.Tick(2);
         }
 
@@ -191,8 +199,11 @@ namespace PlatformerStarter.Tests
             Event_ControlAnimationListener.ControlUnit stop = new Event_ControlAnimationListener.ControlUnit();
             stop.Events.Add("e5stop");
             stop.AnimationAction = Event_ControlAnimationListener.ControlUnit.AnimationControls.Stop;
+            Event_ControlAnimationListener.ControlUnit reverse = new Event_ControlAnimationListener.ControlUnit();
+            reverse.Events.Add("e5rev");
+            reverse.AnimationAction = Event_ControlAnimationListener.ControlUnit.AnimationControls.Reverse;
             Event_ControlAnimationListener control = new Event_ControlAnimationListener();
-            control.ControlUnits = new List<Event_ControlAnimationListener.ControlUnit> { play, stop };
+            control.ControlUnits = new List<Event_ControlAnimationListener.ControlUnit> { play, stop, reverse };
             T2DAnimatedSprite sprite = new T2DAnimatedSprite();
             sprite.AnimationData = Anim(4);
             sprite.Components.AddComponent(control);
@@ -209,6 +220,10 @@ namespace PlatformerStarter.Tests
             int frame = sprite.CurrentFrame;
             _game.Tick(10);
             Assert.Equal(frame, sprite.CurrentFrame);
+            Events.PostEvent("e5rev");
+            _game.Tick(2);
+            Assert.Equal(3, sprite.AnimationData.AnimationFramesList[0].X);
+            Assert.Equal(3 - frame, sprite.CurrentFrame);
         }
 
         [Fact]
@@ -304,6 +319,7 @@ namespace PlatformerStarter.Tests
 
             T2DAnimatedSprite mel = Place<T2DAnimatedSprite>("mel", Vector2.Zero, new T2DPhysicsComponent(), new T2DCollisionComponent(), new Actor_PlayerComponent(), new MelAuraComponent());
             Actor_PlayerComponent player = mel.Components.FindComponent<Actor_PlayerComponent>();
+            _controller = player.Controller;
             int lives = player.Lives;
             Assert.Same(mel, Game.Instance.GetPlayerActor(false));
             DevConsole.Command("god");
@@ -438,6 +454,114 @@ namespace PlatformerStarter.Tests
             Events.PostEvent("e15");
             _game.Tick(2);
             Assert.Equal(new[] { "+" }, me2);
+        }
+        // ---- E19-E22 triggers, E23 PhysicsVolume: the stand-in's collision by bounds calls them each tick while an object overlaps
+
+        private static readonly Vector2 Spot = new Vector2(100, 100);
+
+        private T2DSceneObject Trigger(TorqueComponent trigger)
+        {
+            return Place<T2DSceneObject>(null, Spot, new T2DCollisionComponent(), trigger);
+        }
+
+        private T2DSceneObject Toucher(TorqueObjectType type, params TorqueComponent[] components)
+        {
+            T2DSceneObject o = new T2DSceneObject();
+            o.CollisionsEnabled = true;
+            o.SetObjectType(type, true);
+            foreach (TorqueComponent c in components)
+                o.Components.AddComponent(c);
+            o.Position = Spot;
+            TorqueObjectDatabase.Instance.Register(o);
+            _placed.Add(o);
+            return o;
+        }
+
+        [Fact]
+        public void EventOnceTriggerPostsOncePerContactWithItsActorType()
+        {
+            List<string> log = Listen("e19");
+            Trigger_EventOnce once = new Trigger_EventOnce();
+            once.Type = Trigger_EventComponent.TriggerType.Player;
+            once.CallEvents.Add("e19");
+            Trigger(once);
+            Toucher(PlatformerData.EnemyObjectType);
+            _game.Tick(3);
+            Assert.Empty(log);
+
+            T2DSceneObject player = Toucher(PlatformerData.PlayerObjectType);
+            _game.Tick(5);
+            player.Position = Vector2.Zero;
+            _game.Tick(3);
+            player.Position = Spot;
+            _game.Tick(3);
+            Assert.Equal(new[] { "+", "-", "+", "-" }, log);
+        }
+
+        [Fact]
+        public void EventMultipleTriggerPostsAgainAfterItsRetriggerTime()
+        {
+            List<string> log = Listen("e20");
+            Trigger_EventMultiple multiple = new Trigger_EventMultiple();
+            multiple.Type = Trigger_EventComponent.TriggerType.AllActors;
+            multiple.RetriggerTime = 0.05f;
+            multiple.CallEvents.Add("e20");
+            Trigger(multiple);
+            Toucher(PlatformerData.ActorObjectType);
+            _game.Tick(12);
+            Assert.InRange(log.FindAll(e => e == "+").Count, 2, 4);
+            Assert.DoesNotContain("=", log);
+        }
+
+        [Fact]
+        public void EventTimerStartsOnItsEventAndPostsEveryPeriod()
+        {
+            List<string> log = Listen("e21tick");
+            Trigger_EventTimer timer = new Trigger_EventTimer();
+            timer.StartTimerOnEventCall = true;
+            timer.TimeBetweenCallEvent = 0.1f;
+            timer.Events.Add("e21go");
+            timer.CallEvents.Add("e21tick");
+            Place<T2DSceneObject>(null, Vector2.Zero, timer);
+            _game.Tick(10);
+            Assert.Empty(log);
+            Events.PostEvent("e21go");
+            _game.Tick(13);
+            Assert.Equal(new[] { "+", "-", "+", "-" }, log);
+        }
+
+        [Fact]
+        public void EnterExitTriggerPostsOnEnterAndKillsOnExit()
+        {
+            List<string> log = Listen("e22");
+            Trigger_EventEnterExit door = new Trigger_EventEnterExit();
+            door.Type = Trigger_EventComponent.TriggerType.Player;
+            door.EnterCallEvents.Add("e22");
+            door.EnterCallEventIsPermanent = true;
+            door.ExitCallEvents.Add("e22");
+            door.OnExitKillPermanentEvents = true;
+            Trigger(door);
+            T2DSceneObject player = Toucher(PlatformerData.PlayerObjectType);
+            _game.Tick(4);
+            Assert.Equal(new[] { "+", "=", "=" }, log);
+            player.Position = Vector2.Zero;
+            _game.Tick(5);
+            Assert.Equal("-", log[log.Count - 1]);
+            Assert.Single(log.FindAll(e => e == "-"));
+        }
+
+        [Fact]
+        public void PhysicsVolumePushesWhatTouchesItEachTick()
+        {
+            PhysicsVolume_Component volume = new PhysicsVolume_Component();
+            volume.Type = Trigger_EventComponent.TriggerType.Player;
+            volume.ForceDirection = new Vector2(0, -1);
+            volume.ForceIncrement = 10;
+            Trigger(volume);
+            Toucher(PlatformerData.PlayerObjectType);
+            T2DSceneObject pushed = Toucher(PlatformerData.PlayerObjectType, new T2DPhysicsComponent());
+            _game.Tick(2);
+            Assert.Equal(new Vector2(0, -20), pushed.Physics.Velocity);
         }
     }
 }

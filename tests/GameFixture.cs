@@ -19,17 +19,16 @@ namespace PlatformerStarter.Tests
             Environment.SetEnvironmentVariable("ALSOFT_DRIVERS", "null");
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Game = new Game();
+            // one update per Tick even when the machine stalls (no catching up on lost time)
+            Game.MaxElapsedTime = Game.TargetElapsedTime;
             Game.RunOneFrame();
         }
 
-        /// <summary>Advances the running game by a number of frames, one update each (time spent between calls is not caught up).</summary>
+        /// <summary>Advances the running game by a number of frames.</summary>
         public void Tick(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
-            {
-                Game.ResetElapsedTime();
                 Game.Tick();
-            }
         }
 
         /// <summary>Does the host's part: names the object, adds the components and registers it.</summary>
