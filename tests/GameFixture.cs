@@ -19,6 +19,8 @@ namespace PlatformerStarter.Tests
             Environment.SetEnvironmentVariable("ALSOFT_DRIVERS", "null");
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Game = new Game();
+            // one update per Tick even when the machine stalls (no catching up on lost time)
+            Game.MaxElapsedTime = Game.TargetElapsedTime;
             Game.RunOneFrame();
         }
 
