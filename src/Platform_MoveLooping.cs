@@ -263,6 +263,8 @@ namespace PlatformerStarter
             Platform_MoveLooping component = obj as Platform_MoveLooping;
             component.Events = this.Events;
             component.TriggerWhenALLEventsRaised = this.TriggerWhenALLEventsRaised;
+            component.StartType = this.StartType;
+            component.ToggleOnTrigger = this.ToggleOnTrigger;
             //Ok, the reason we do this deep copy here, rather then the _path = ((PlatformMoveLooping)obj).Path is because
             //two different instances of our level file could end up with a reference toward the same actual list - so if we
             //are doing any kind of runtime modification of our values that does a clone like this, we want to make sure that
@@ -374,7 +376,7 @@ namespace PlatformerStarter
                 return (_startPosition + _path[_lastPathNode].Position);
             }
             
-            return (_currentNodePosition() + _path[_lastPathNode].Position);
+            return _source;
         }
 
         /// <summary>
@@ -392,6 +394,7 @@ namespace PlatformerStarter
             _sceneObject.Position = _destination;
             // Recorded before advancing so the next trip can take its source from this node.
             _lastPathNode = _currentPathNode;
+            _source = _destination;
 
             // Advance the appropriate path node (accounting for our wrapping).
 	        if (_currentPathNode < _path.Count - 1)
