@@ -137,14 +137,6 @@ namespace GarageGames.Torque.Core
                 component.Register(_owner);
         }
 
-        public bool RemoveComponent(TorqueComponent component)
-        {
-            if (!_list.Remove(component))
-                return false;
-            if (_owner.IsRegistered)
-                component.Unregister();
-            return true;
-        }
 
         public IEnumerator<TorqueComponent> GetEnumerator() { return new List<TorqueComponent>(_list).GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

@@ -448,9 +448,6 @@ namespace GarageGames.Torque.T2D
     /// <summary>A scrolling background; not drawn.</summary>
     public class T2DScroller : T2DSceneObject
     {
-        public float ScrollSpeedX { get; set; }
-        public float ScrollSpeedY { get; set; }
-        public RenderMaterial Material { get; set; }
     }
 
     /// <summary>The view on the scene: centre, extent, and an optional object it follows.</summary>
@@ -463,7 +460,6 @@ namespace GarageGames.Torque.T2D
 
         public Vector2 CenterPosition { get { return Position; } set { Position = value; } }
         public Vector2 Extent { get; set; }
-        public Vector2 SceneMin { get { return Position - Extent / 2f; } }
         public Vector2 SceneMax { get { return Position + Extent / 2f; } }
         public float CameraAspectRatio { get { return Extent.X / Extent.Y; } }
         public bool UseCameraWorldLimits { get; set; }
