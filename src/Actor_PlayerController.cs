@@ -142,8 +142,7 @@ namespace PlatformerStarter
                 {
                     _meleeButton = false;
                 }
-                // The held state drives the aura, but MeleeAttack is called on every tick whatever
-                // the button state.
+                // The held state drives the aura and, while held, MeleeAttack.
                 _melee(_meleeButton);
 
                 if (move.Buttons[1].Pushed)
@@ -357,7 +356,8 @@ namespace PlatformerStarter
             {
                 if (!mover.Actor.IsRegistered)
                     continue;
-                mover.Shoot();                
+                if (value)
+                    mover.Shoot();
             }
         }
         protected virtual void _melee(bool value)
@@ -369,7 +369,8 @@ namespace PlatformerStarter
             {
                 if (!mover.Actor.IsRegistered)
                     continue;
-                mover.MeleeAttack();
+                if (value)
+                    mover.MeleeAttack();
             }
         }
         protected virtual void _boost(bool value)

@@ -876,8 +876,7 @@ namespace PlatformerStarter
                     T2DPolyImage getImage;
                     //reset our collision poly image array
                     getImage = _actor.Collision.Images[0].Clone() as T2DPolyImage;
-                    // Only as many vertices as _initCrouchY holds are restored, so if that list is
-                    // shorter than the polygon the remaining vertices keep their crouched Y.
+                    // The Y values kept when crouching are restored.
                     for (int i = 0; i < this._initCrouchY.Count; i++)
                     {
                         getImage.CollisionPoly[i].Y = this._initCrouchY[i];
@@ -899,9 +898,11 @@ namespace PlatformerStarter
                     
                     // initYValue starts at 0, so the lowest point found is never above 0 in local
                     // space; a polygon lying entirely above 0 collapses toward 0 instead of toward
-                    // its own bottom.
+                    // its own bottom. The standing Y values are kept for standing up.
+                    _initCrouchY.Clear();
                     for (int curVertex = 0; curVertex < getImage.CollisionPoly.Length; curVertex++)
                     {
+                        _initCrouchY.Add(getImage.CollisionPoly[curVertex].Y);
                         if (getImage.CollisionPoly[curVertex].Y > initYValue)
                             initYValue = getImage.CollisionPoly[curVertex].Y;
                     }
@@ -1146,9 +1147,9 @@ namespace PlatformerStarter
                 return;
 
             // Names are compared, not references, so a clone of the current character counts as
-            // the same one. _currentSwapActor must be non-null here; it is set on swap-in by
-            // _actorSwapAnimFinished.
-            if (_currentSwapActor.Name == _swapActor.Name)
+            // the same one. _currentSwapActor is null until a swap-in sets it
+            // (_actorSwapAnimFinished).
+            if (_currentSwapActor != null && _currentSwapActor.Name == _swapActor.Name)
                 return;
 
             _currentSwapActor = _swapActor;
@@ -1522,10 +1523,9 @@ namespace PlatformerStarter
             copyComp.MeleeLinkPoint = this.MeleeLinkPoint;
             copyComp.MeleeVisible = this.MeleeVisible;
             copyComp.MeleeSpawnObject = this.MeleeSpawnObject;
-            // TimeBetweenMeleeAttacks and TimeBetweenShots keep their value across the copy: the
-            // getter returns milliseconds and the setter multiplies by 1000 again. Example: 0.5 s
-            // is stored as 500 and becomes 500000 on the clone.
-            copyComp.TimeBetweenMeleeAttacks = this.TimeBetweenMeleeAttacks;
+            // The getters return milliseconds and the setters take seconds, so the times are
+            // copied in seconds.
+            copyComp.TimeBetweenMeleeAttacks = this.TimeBetweenMeleeAttacks / 1000f;
 
             copyComp.AbilityReverseGravity = this.AbilityReverseGravity;
             copyComp.GravitySticky = this.GravitySticky;
@@ -1534,7 +1534,7 @@ namespace PlatformerStarter
             copyComp.AbilityShoot = this.AbilityShoot;
             copyComp.ShootAnim = this.ShootAnim;
             copyComp.ShootLinkPoint = this.ShootLinkPoint;
-            copyComp.TimeBetweenShots = this.TimeBetweenShots;
+            copyComp.TimeBetweenShots = this.TimeBetweenShots / 1000f;
             copyComp.ShootSpawnObject = this.ShootSpawnObject;
             copyComp.ShootForce = this.ShootForce;
             copyComp.ShootDirection = this.ShootDirection;
@@ -2817,7 +2817,12 @@ namespace PlatformerStarter
 
                     //check to see that the animation is complete
                     if (am._actorComponent.SpawnAnim == null || (!am._actorComponent._animatedSprite.IsAnimationPlaying))
+                    {
+                        // The spawn is completed here (events, effect, controller), once alive.
+                        if (am._actorComponent._alive)
+                            am._actorComponent._respawnAnimFinished();
                         return "fall";
+                    }
 
                     return null;
                 }
@@ -3304,7 +3309,7 @@ namespace PlatformerStarter
                     if (am._actorComponent == null)
                         return;
 
-                    am._transitioningTo = am._actorComponent.JumpAnim;
+                    am._transitioningTo = am._actorComponent.RunJumpAnim;
                     // start animation
                     if (!am._transitioning)
                         am._playAnimation(am._transitioningTo);

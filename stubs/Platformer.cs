@@ -31,6 +31,9 @@ namespace GarageGames.Torque.PlatformerFramework
         public static TorqueObjectType EnemyTriggerObjectType { get { return _type("enemyTrigger"); } }
         public static TorqueObjectType DamageTriggerObjecType { get { return _type("damageTrigger"); } }
 
+        /// <summary>Objects with a LadderComponent: actors with climbing on climb them.</summary>
+        public static TorqueObjectType LadderObjectType { get { return _type("ladder"); } }
+
         private static TorqueObjectType _type(string name)
         {
             return TorqueObjectDatabase.Instance.GetObjectType(name);
@@ -136,11 +139,12 @@ namespace GarageGames.Torque.PlatformerFramework
     }
 
     /// <summary>
-    /// A platformer character. Each physics step it takes ground contact from the last collisions
-    /// with platform-type objects, runs its physics state (onGround, inAir, dead: horizontal speed
-    /// toward MaxMoveSpeed by the accel / decel fractions, gravity, jump) and then its animation
-    /// manager. Speeds are in world units per second, Gravity in units per second squared,
-    /// DamageTimeout and JumpDownTimeout in seconds.
+    /// A platformer character. Each physics step it takes ground and ladder contact from the last
+    /// collisions with platform- and ladder-type objects, runs its physics state (onGround, inAir:
+    /// horizontal speed toward MaxMoveSpeed by the accel / decel fractions, gravity, jump, climbing;
+    /// dead, once a dying actor's sprite is hidden) and then its animation manager. Speeds are in
+    /// world units per second, Gravity in units per second squared, DamageTimeout and
+    /// JumpDownTimeout in seconds.
     /// </summary>
     public class ActorComponent : MoveComponent, IFSMObject
     {
@@ -164,7 +168,7 @@ namespace GarageGames.Torque.PlatformerFramework
         protected internal Vector2 _inheritedVelocity;
         protected internal bool _onGround;
         protected bool _Jumping;
-        protected bool _Climbing;
+        protected internal bool _Climbing;
         protected Vector2 _platformError;
         protected Vector2 _groundSurfaceNormal = new Vector2(0f, -1f);
         protected Vector2 _groundContactPosition;
@@ -177,6 +181,8 @@ namespace GarageGames.Torque.PlatformerFramework
         protected float _airDecel = 0.05f;
         protected float _gravity = 300f;
         protected float _jumpForce = 135f;
+        protected float _climbUpSpeed = 30f;
+        protected float _climbDownSpeed = 40f;
         protected float _jumpTimeThreshold = 0.1f;
         protected bool _allowJumpDown;
         protected float _jumpDownTimeout = 0.18f;
@@ -208,6 +214,7 @@ namespace GarageGames.Torque.PlatformerFramework
         private FSMState _previousPhysicsState;
         private bool _jumpRequested;
         private T2DSceneObject _groundContact;
+        private T2DSceneObject _ladderContact;
         private T2DSceneObject _groundObject;
         private T2DSceneObject _jumpDownPlatform;
         private float _jumpDownTime;
@@ -249,6 +256,8 @@ namespace GarageGames.Torque.PlatformerFramework
 
         public float Gravity { get { return _gravity; } set { _gravity = value; } }
         public float JumpForce { get { return _jumpForce; } set { _jumpForce = value; } }
+        public float ClimbUpSpeed { get { return _climbUpSpeed; } set { _climbUpSpeed = value; } }
+        public float ClimbDownSpeed { get { return _climbDownSpeed; } set { _climbDownSpeed = value; } }
         public float JumpTimeThreshold { get { return _jumpTimeThreshold; } set { _jumpTimeThreshold = value; } }
         public bool AllowJumpDown { get { return _allowJumpDown; } set { _allowJumpDown = value; } }
         public float JumpDownTimeout { get { return _jumpDownTimeout; } set { _jumpDownTimeout = value; } }
@@ -301,15 +310,15 @@ namespace GarageGames.Torque.PlatformerFramework
             _moveRight = false;
         }
 
-        /// <summary>Vertical intent (negative up), read by the climb states.</summary>
+        /// <summary>Vertical intent (negative up): grabs and climbs a ladder, read by the climb states.</summary>
         public void MoveUp() { _moveSpeed.Y = -_maxMoveSpeed; }
         public void MoveDown() { _moveSpeed.Y = _maxMoveSpeed; }
         public void VerticalStop() { _moveSpeed.Y = 0f; }
 
-        /// <summary>Jumps at the next physics step if the actor stands on ground.</summary>
+        /// <summary>Jumps at the next physics step if the actor stands on ground or climbs.</summary>
         public virtual void Jump()
         {
-            if (_alive && _onGround)
+            if (_alive && (_onGround || _Climbing))
                 _jumpRequested = true;
         }
 
@@ -425,6 +434,8 @@ namespace GarageGames.Torque.PlatformerFramework
         public virtual void OnCollision(T2DSceneObject ourObject, T2DSceneObject theirObject, T2DCollisionInfo info, ref T2DResolveCollisionDelegate resolve, ref T2DCollisionMaterial physicsMaterial)
         {
             resolve = null;
+            if (theirObject.TestObjectType(PlatformerData.LadderObjectType))
+                _ladderContact = theirObject;
             if (!theirObject.TestObjectType(PlatformerData.PlatformObjectType))
                 return;
             if (theirObject == _jumpDownPlatform)
@@ -475,8 +486,21 @@ namespace GarageGames.Torque.PlatformerFramework
             _animationManager._updateStepSounds();
         }
 
-        /// <summary>Climbing needs a ladder, which the game names no type for: the actor never climbs.</summary>
-        protected virtual void _updateClimbing() { }
+        /// <summary>
+        /// On a ladder touched in the last collisions, up (or down off the ground) grabs it; the
+        /// actor lets go when it leaves the ladder, dies, or reaches the ground climbing down.
+        /// </summary>
+        protected virtual void _updateClimbing()
+        {
+            T2DSceneObject ladder = _ladderContact;
+            _ladderContact = null;
+            if (ladder == null || !_alive)
+                _Climbing = false;
+            else if (_moveSpeed.Y < 0f || (_moveSpeed.Y > 0f && !_onGround))
+                _Climbing = true;
+            else if (_onGround)
+                _Climbing = false;
+        }
 
         /// <summary>Takes ground contact from the last collisions: riding platforms, inherited velocity, landing.</summary>
         private void _updateGround()
@@ -512,18 +536,30 @@ namespace GarageGames.Torque.PlatformerFramework
             }
         }
 
-        /// <summary>Horizontal speed toward the held direction, gravity, and on the ground the jump.</summary>
+        /// <summary>
+        /// The move speed the step starts with (as the game's states left it) sets the horizontal
+        /// velocity; then the move speed closes on the held direction (none while dead) for the
+        /// next step. Gravity, and on the ground the jump; on a ladder the climb speeds instead.
+        /// </summary>
         internal void _updateMovement(float elapsed, bool onGround)
         {
-            float target = _moveRight ? _maxMoveSpeed : (_moveLeft ? -_maxMoveSpeed : 0f);
+            T2DPhysicsComponent physics = _actor.Physics;
+            float vertical = _Climbing ? (_moveSpeed.Y < 0f ? -_climbUpSpeed : (_moveSpeed.Y > 0f ? _climbDownSpeed : 0f)) : physics.Velocity.Y + _gravity * elapsed;
+            physics.Velocity = new Vector2(_moveSpeed.X + _inheritedVelocity.X, vertical);
+
+            float target = !_alive ? 0f : (_moveRight ? _maxMoveSpeed : (_moveLeft ? -_maxMoveSpeed : 0f));
             float rate = onGround ? (target != 0f ? _groundAccel : _groundDecel) : (target != 0f ? _airAccel : _airDecel);
             _moveSpeed.X += (target - _moveSpeed.X) * MathHelper.Clamp(rate, 0f, 1f);
             _runAnimSpeedScale = Math.Abs(_moveSpeed.X);
 
-            T2DPhysicsComponent physics = _actor.Physics;
-            physics.Velocity = new Vector2(_moveSpeed.X + _inheritedVelocity.X, physics.Velocity.Y + _gravity * elapsed);
-
-            if (_jumpRequested && onGround)
+            if (_jumpRequested && _Climbing)
+            {
+                _Climbing = false;
+                physics.VelocityY = -_jumpForce;
+                _Jumping = true;
+                FSM.Instance.SetState(_animationManager, "climbJump");
+            }
+            else if (_jumpRequested && onGround)
             {
                 physics.VelocityY = -_jumpForce;
                 _onGround = false;
@@ -610,6 +646,8 @@ namespace GarageGames.Torque.PlatformerFramework
             a.AirDecel = AirDecel;
             a.Gravity = Gravity;
             a.JumpForce = JumpForce;
+            a.ClimbUpSpeed = ClimbUpSpeed;
+            a.ClimbDownSpeed = ClimbDownSpeed;
             a.JumpTimeThreshold = JumpTimeThreshold;
             a.AllowJumpDown = AllowJumpDown;
             a.JumpDownTimeout = JumpDownTimeout;
@@ -638,7 +676,7 @@ namespace GarageGames.Torque.PlatformerFramework
 
     #region Physics states
 
-    /// <summary>A physics state of an actor: UpdatePhysics runs each physics step.</summary>
+    /// <summary>A physics state of an actor: UpdatePhysics runs each physics step. A dying actor keeps moving (no input) until its die animation hides it; then it is "dead".</summary>
     public class ActorPhysicsState : FSMState
     {
         public virtual void UpdatePhysics(ActorComponent actor, float elapsed) { }
@@ -654,7 +692,7 @@ namespace GarageGames.Torque.PlatformerFramework
         public override string Execute(IFSMObject obj)
         {
             ActorComponent actor = (ActorComponent)obj;
-            if (!actor.Alive)
+            if (!actor.Alive && !actor.Actor.Visible)
                 return "dead";
             return actor._onGround ? null : "inAir";
         }
@@ -670,7 +708,7 @@ namespace GarageGames.Torque.PlatformerFramework
         public override string Execute(IFSMObject obj)
         {
             ActorComponent actor = (ActorComponent)obj;
-            if (!actor.Alive)
+            if (!actor.Alive && !actor.Actor.Visible)
                 return "dead";
             return actor._onGround ? "onGround" : null;
         }
@@ -854,6 +892,8 @@ namespace GarageGames.Torque.PlatformerFramework
             ActorComponent actor = ((ActorAnimationManager)obj)._component;
             if (!actor.Alive)
                 return "die";
+            if (actor._Climbing)
+                return "climbIdle";
             if (!actor._onGround)
                 return null;
             return (actor._moveLeft || actor._moveRight) ? "run" : "idle";
@@ -1018,6 +1058,19 @@ namespace GarageGames.Torque.PlatformerFramework
             T2DSceneObject platform = (T2DSceneObject)owner;
             platform.SetObjectType(PlatformerData.PlatformObjectType, true);
             platform.CollisionsEnabled = true;
+            return true;
+        }
+    }
+
+    /// <summary>Makes its owner a ladder: an actor with climbing on that touches it climbs it (not solid).</summary>
+    public class LadderComponent : TorqueComponent
+    {
+        protected override bool _OnRegister(TorqueObject owner)
+        {
+            if (!base._OnRegister(owner))
+                return false;
+            ((T2DSceneObject)owner).SetObjectType(PlatformerData.LadderObjectType, true);
+            ((T2DSceneObject)owner).CollisionsEnabled = true;
             return true;
         }
     }
