@@ -1118,10 +1118,13 @@ namespace PlatformerStarter
         /// </summary>
         public virtual void FinishMeleeAttack()
         {
-            // Returning here when nothing is mounted leaves _meleeAttacking unchanged. MeleeState
-            // calls this both from Execute and from Exit, so the second call is a no-op.
+            // With nothing mounted (the hitbox already destroyed, or the second call: MeleeState
+            // calls this from Execute and from Exit) the attack is only marked finished.
             if ((!_abilityMelee) || (_actor.GetMountedObject(_meleeLinkPoint) == null))
+            {
+                _meleeAttacking = false;
                 return;
+            }
 
             T2DSceneObject meleeObj;
             meleeObj = (_actor.GetMountedObject(_meleeLinkPoint));

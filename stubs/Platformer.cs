@@ -508,10 +508,12 @@ namespace GarageGames.Torque.PlatformerFramework
             bool wasOnGround = _onGround;
             T2DSceneObject ground = _groundContact;
             _groundContact = null;
-            _onGround = ground != null;
             if (!_jumpDownOverlap && TorqueEngineComponent.Instance.TorqueTime - _jumpDownTime >= _jumpDownTimeout * 1000f)
                 _jumpDownPlatform = null;
             _jumpDownOverlap = false;
+            if (ground == null && wasOnGround && _standsOn(_groundObject))
+                ground = _groundObject;
+            _onGround = ground != null;
 
             SolidPlatformComponent platform = ground != null ? ground.Components.FindComponent<SolidPlatformComponent>() : null;
             if (platform != _ridingPlatform)
@@ -536,15 +538,27 @@ namespace GarageGames.Torque.PlatformerFramework
             }
         }
 
+        /// <summary>An actor standing still on ground does not sink into it: it stays on it while its feet touch its top.</summary>
+        private bool _standsOn(T2DSceneObject ground)
+        {
+            if (ground == null || !ground.IsRegistered || !ground.CollisionsEnabled || ground == _jumpDownPlatform)
+                return false;
+            float gap = _gravity >= 0f ? (ground.Position.Y - ground.Size.Y / 2f) - (_actor.Position.Y + _actor.Size.Y / 2f)
+                                       : (_actor.Position.Y - _actor.Size.Y / 2f) - (ground.Position.Y + ground.Size.Y / 2f);
+            return Math.Abs(gap) < 0.05f && Math.Abs(ground.Position.X - _actor.Position.X) < (ground.Size.X + _actor.Size.X) / 2f;
+        }
+
         /// <summary>
         /// The move speed the step starts with (as the game's states left it) sets the horizontal
         /// velocity; then the move speed closes on the held direction (none while dead) for the
-        /// next step. Gravity, and on the ground the jump; on a ladder the climb speeds instead.
+        /// next step. Gravity in the air; on the ground the ground's vertical speed, and the jump; on
+        /// a ladder the climb speeds.
         /// </summary>
         internal void _updateMovement(float elapsed, bool onGround)
         {
             T2DPhysicsComponent physics = _actor.Physics;
-            float vertical = _Climbing ? (_moveSpeed.Y < 0f ? -_climbUpSpeed : (_moveSpeed.Y > 0f ? _climbDownSpeed : 0f)) : physics.Velocity.Y + _gravity * elapsed;
+            float vertical = _Climbing ? (_moveSpeed.Y < 0f ? -_climbUpSpeed : (_moveSpeed.Y > 0f ? _climbDownSpeed : 0f))
+                           : (onGround ? _inheritedVelocity.Y : physics.Velocity.Y + _gravity * elapsed);
             physics.Velocity = new Vector2(_moveSpeed.X + _inheritedVelocity.X, vertical);
 
             float target = !_alive ? 0f : (_moveRight ? _maxMoveSpeed : (_moveLeft ? -_maxMoveSpeed : 0f));

@@ -152,5 +152,122 @@ namespace PlatformerStarter.Tests
             Assert.True(Drive(Keys(-1), () => hero.FlipX && hero.Physics.VelocityX < -40));
             Assert.True(TickUntil(() => State(pc) == "idle" && Math.Abs(hero.Physics.VelocityX) < 1));
         }
+
+        [Fact]
+        public void JumpsByButtonAndEventPostsPlayerJumpUntilLandingAndJumpsDown()
+        {
+            Floor(0, 40, 200, 4);
+            Floor(0, 20, 200, 2);
+            T2DAnimationData jump = Anim(), runJump = Anim();
+            Actor_PlayerComponent pc = new Actor_PlayerComponent();
+            Ability_JumpComponent ability = new Ability_JumpComponent { JumpAnim = jump, RunJumpAnim = runJump, AllowJumpDown = true, Events = { "hop" } };
+            bool jumping = false;
+            Event_ListenerComponent heard = new Event_ListenerComponent { Events = { "#playerJump" }, OnTriggered = l => jumping = true, UnTriggered = l => jumping = false };
+            T2DAnimatedSprite hero = Actor("hero", 0, 10, pc, ability, heard);
+            Func<bool> standing = () => State(pc) == "idle" && hero.Position.Y == 15;
+            Assert.True(TickUntil(standing));
+
+            Assert.True(Drive(Keys(0, 0, 0), () => State(pc) == "jump" && hero.Position.Y < 10));
+            Assert.Same(jump, hero.AnimationData);
+            Assert.True(jumping);
+            Assert.True(TickUntil(standing));
+            Assert.True(TickUntil(() => !jumping, 5));
+
+            Assert.True(Drive(Keys(1, 0, 0), () => State(pc) == "runJump"));
+            Assert.Same(runJump, hero.AnimationData);
+            Assert.True(TickUntil(standing));
+
+            Game.Instance.EventManager.PostEvent("hop");
+            Assert.True(TickUntil(() => hero.Position.Y < 10));
+            Assert.True(TickUntil(standing));
+
+            Assert.True(Drive(Keys(0, -1, 0), () => hero.Position.Y == 34));
+            Assert.True(TickUntil(() => !jumping));
+
+            pc.AbilityJump = false;
+            Assert.False(Drive(Keys(0, 0, 0), () => hero.Position.Y < 34 || jumping, 20));
+        }
+
+        [Fact]
+        public void CrouchLowersTheCollisionTopCrouchWalksSlowlyAndStandsUp()
+        {
+            Floor(0, 20, 200, 4);
+            T2DAnimationData crouch = Anim(0.5f, true), crouchWalk = Anim(0.5f, true);
+            Actor_PlayerComponent pc = new Actor_PlayerComponent { CrouchAnim = crouch, CrouchWalkAnim = crouchWalk, MaxCrouchWalkSpeed = 20, CrouchCollisionPercent = new Vector2(0, 0.5f) };
+            T2DAnimatedSprite hero = Sprite("hero", 0, 14, pc);
+            hero.Collision.InstallImage(new T2DPolyImage { CollisionPoly = new[] { new Vector2(-2, -4), new Vector2(2, -4), new Vector2(2, 4), new Vector2(-2, 4) } });
+            TorqueObjectDatabase.Instance.Register(hero);
+            Func<float> top = () => ((T2DPolyImage)hero.Collision.Images[0]).CollisionPoly[0].Y;
+            Assert.True(TickUntil(() => State(pc) == "idle"));
+
+            Assert.False(Drive(Keys(0, 0, 1), () => top() != -4, 10));
+            Assert.Equal("idle", State(pc));
+
+            pc.AbilityCrouch = true;
+            Assert.True(Drive(Keys(0, 0, 1), () => State(pc) == "crouch" && hero.AnimationData == crouch));
+            Assert.Equal(0, top());
+            Assert.Equal(4, ((T2DPolyImage)hero.Collision.Images[0]).CollisionPoly[2].Y);
+            Assert.True(Drive(Keys(1, 0, 1), 20));
+            Assert.Equal("crouchWalk", State(pc));
+            Assert.Same(crouchWalk, hero.AnimationData);
+            Assert.InRange(hero.Physics.VelocityX, 1, 20);
+
+            Assert.True(TickUntil(() => State(pc) == "idle" && top() == -4));
+        }
+
+        [Fact]
+        public void ShootSpendsAmmoAtItsIntervalAndClonesAMovingProjectile()
+        {
+            Floor(0, 20, 200, 4);
+            T2DAnimatedSprite bullet = Sprite("bullet", 0, 0, new Actor_WorldComponent { Gravity = 0, MaxMoveSpeed = 80 });
+            Inventory_Manager inventory = new Inventory_Manager();
+            inventory.Inventory.Add(new Inventory_Manager.InventorySlot { ItemName = "ammo", InitialValue = 2, MaximumValue = 9 });
+            Actor_PlayerComponent template = new Actor_PlayerComponent { AbilityShoot = true, ShootSpawnObject = bullet, ShootForce = 80, ShootDirection = new Vector2(1, 0), AmmoInventoryName = "ammo", TimeBetweenShots = 0.2f, ShootAnim = Anim() };
+            T2DAnimatedSprite hero = (T2DAnimatedSprite)Sprite("template", 0, 14, template, inventory).Clone();
+            hero.Name = "hero";
+            TorqueObjectDatabase.Instance.Register(hero);
+            Func<List<T2DSceneObject>> shots = () => TorqueObjectDatabase.Instance.FindObjects<T2DSceneObject>().Where(o => o.TestObjectType(PlatformerData.SpawnedObjectType)).ToList();
+            Assert.False(Drive(Keys(-1), () => shots().Count > 0, 20));
+
+            Assert.True(Drive(Keys(0, 0, 2), () => shots().Count == 1));
+            Assert.Equal("shoot", State(Player(hero)));
+            Assert.Equal(1, inventory.Inventory[0].CurrentValue);
+            Assert.True(TickUntil(() => shots()[0].Position.X < -5, 10));
+            Assert.True(shots()[0].Physics.VelocityX < -60);
+
+            Assert.True(Drive(Keys(0, 0, 2), () => shots().Count == 2, 30));
+            Assert.Equal(0, inventory.Inventory[0].CurrentValue);
+            Assert.False(Drive(Keys(0, 0, 2), () => shots().Count > 2, 30));
+        }
+
+        [Fact]
+        public void MeleeMountsAHitboxThatDamagesWhatItTouchesByButtonAndEvent()
+        {
+            Floor(0, 20, 200, 4);
+            T2DAnimatedSprite hitbox = Sprite("hitbox", 0, 0, new Actor_MeleeComponent { MeleeDamage = 10 });
+            hitbox.Size = new Vector2(4, 4);
+            Ability_MeleeAtackComponent melee = new Ability_MeleeAtackComponent { MeleeSpawnObject = hitbox, MeleeAnim = Anim(0.2f), TimeBetweenMeleeAttacks = 0.1f, Events = { "swing" } };
+            melee.MeleeLinkPoint.Add(new Ability_MeleeAtackComponent.linkList { MeleeLinkPoint = "front" });
+            T2DAnimatedSprite hero = Sprite("hero", 0, 14, new Actor_PlayerComponent(), melee);
+            hero.LinkPoints.AddLinkPoint("front", new Vector2(1.5f, 0), 0);
+            TorqueObjectDatabase.Instance.Register(hero);
+            Actor_WorldComponent dummy = new Actor_WorldComponent();
+            Actor("dummy", 6, 14, dummy);
+            Func<List<T2DSceneObject>> hitboxes = () => TorqueObjectDatabase.Instance.FindObjects<T2DSceneObject>().Where(o => o.Components.FindComponent<Actor_MeleeComponent>() != null).ToList();
+            Assert.False(Drive(Keys(), () => hitboxes().Count > 0, 10));
+
+            Assert.True(Drive(Keys(0, 0, 3), () => hitboxes().Count == 1));
+            Assert.Equal("melee", State(Player(hero)));
+            Assert.Equal(new Vector2(3, 14), hitboxes()[0].Position);
+            Assert.True(Drive(Keys(0, 0, 3), () => dummy.Health <= 80, 10));
+            Assert.Single(hitboxes());
+            Assert.True(TickUntil(() => hitboxes().Count == 0 && State(Player(hero)) == "idle"));
+
+            Game.Instance.EventManager.PostEvent("swing");
+            Assert.True(TickUntil(() => hitboxes().Count == 1));
+            hitboxes()[0].Components.FindComponent<ActorComponent>().TakeDamage(100, null);
+            Assert.True(TickUntil(() => State(Player(hero)) == "idle"));
+            Assert.True(Drive(Keys(0, 0, 3), () => hitboxes().Count == 1, 20));
+        }
     }
 }
