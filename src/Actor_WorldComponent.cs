@@ -770,6 +770,8 @@ namespace PlatformerStarter
                 return;
 
             _grabbedObject.Dismount();
+            // Grab took the grab types out of the actor's collisions; they come back here.
+            _actor.Collision.CollidesWith += _grabTypes;
 
             _grabbedObject = null;
 

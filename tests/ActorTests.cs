@@ -269,5 +269,30 @@ namespace PlatformerStarter.Tests
             Assert.True(TickUntil(() => State(Player(hero)) == "idle"));
             Assert.True(Drive(Keys(0, 0, 3), () => hitboxes().Count == 1, 20));
         }
+
+        [Fact]
+        public void GrabCarriesATouchedObjectAndDropsIt()
+        {
+            Floor(0, 20, 200, 4);
+            TorqueObjectType crates = TorqueObjectDatabase.Instance.GetObjectType("crate");
+            Actor_PlayerComponent pc = new Actor_PlayerComponent { GrabTypes = crates, GrabLinkPoint = "hand" };
+            T2DAnimatedSprite hero = Sprite("hero", 0, 14, pc);
+            hero.LinkPoints.AddLinkPoint("hand", new Vector2(0, -1), 0);
+            TorqueObjectDatabase.Instance.Register(hero);
+            T2DSceneObject crate = new T2DSceneObject { Position = new Vector2(2.5f, 16), Size = new Vector2(2, 2), CollisionsEnabled = true, ObjectType = crates };
+            TorqueObjectDatabase.Instance.Register(crate);
+            Assert.False(Drive(Keys(0, 0, 5), () => crate.IsMounted, 10));
+
+            pc.AbilityGrab = true;
+            Assert.True(TickUntil(() => pc.GrabCollide, 5));
+            Assert.True(Drive(Keys(0, 0, 5), () => crate.MountedTo == hero));
+            Assert.True(Drive(Keys(1), () => hero.Position.X > 10));
+            Assert.Equal(hero.Position + new Vector2(0, -4), crate.Position);
+
+            Assert.True(Drive(Keys(0, 0, 5), () => !crate.IsMounted));
+            Drive(Keys(), 2);
+            Assert.True(pc.GrabCollide);
+            Assert.True(Drive(Keys(0, 0, 5), () => crate.MountedTo == hero));
+        }
     }
 }
