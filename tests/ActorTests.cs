@@ -84,11 +84,12 @@ namespace PlatformerStarter.Tests
             return move;
         }
 
-        /// <summary>Runs game frames with the player controller ticked on this move instead of the keyboard's, until the condition holds.</summary>
+        /// <summary>Runs game frames with the player controller ticked on this move (its buttons freshly pressed) instead of the keyboard's, until the condition holds.</summary>
         private bool Drive(Move move, Func<bool> until, int max = 90)
         {
             Actor_PlayerController c = Controller;
             ProcessList.Instance.RemoveObject(c);
+            c.ProcessTick(new Move(), 0);
             try
             {
                 for (int i = 0; i < max && !until(); i++)
@@ -290,9 +291,28 @@ namespace PlatformerStarter.Tests
             Assert.Equal(hero.Position + new Vector2(0, -4), crate.Position);
 
             Assert.True(Drive(Keys(0, 0, 5), () => !crate.IsMounted));
-            Drive(Keys(), 2);
-            Assert.True(pc.GrabCollide);
+            Assert.True(TickUntil(() => pc.GrabCollide));
             Assert.True(Drive(Keys(0, 0, 5), () => crate.MountedTo == hero));
+        }
+
+        [Fact]
+        public void ReverseGravityFallsToTheCeilingAndBack()
+        {
+            Floor(0, 20, 200, 4);
+            Floor(0, -20, 200, 4);
+            Actor_PlayerComponent pc = new Actor_PlayerComponent { GravityFlipY = true };
+            T2DAnimatedSprite hero = Actor("hero", 0, 14, pc);
+            Assert.True(TickUntil(() => State(pc) == "idle"));
+            Assert.False(Drive(Keys(0, 0, 6), () => hero.Position.Y < 14, 10));
+
+            pc.AbilityReverseGravity = true;
+            Assert.True(Drive(Keys(0, 0, 6), () => hero.Position.Y == -14 && State(pc) == "idle"));
+            Assert.True(hero.FlipY);
+            Assert.Equal(-300, pc.Gravity);
+            Assert.True(Drive(Keys(1), () => hero.Position.X > 5));
+            Assert.Equal(-14, hero.Position.Y);
+
+            Assert.True(Drive(Keys(0, 0, 6), () => hero.Position.Y == 14 && !hero.FlipY));
         }
     }
 }
