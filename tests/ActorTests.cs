@@ -314,5 +314,28 @@ namespace PlatformerStarter.Tests
 
             Assert.True(Drive(Keys(0, 0, 6), () => hero.Position.Y == 14 && !hero.FlipY));
         }
+
+        [Fact]
+        public void BoostPushesForItsDurationByButtonOrEventAndWaitsOutItsTimeout()
+        {
+            Floor(0, 20, 400, 4);
+            T2DAnimationData boost = Anim(1, true);
+            Actor_PlayerComponent pc = new Actor_PlayerComponent();
+            T2DAnimatedSprite hero = Actor("hero", 0, 14, pc, new Ability_BoostComponent { BoostForce = 75, VerticalBoostForce = 50, BoostDuration = 0.25f, BoostTimeout = 0.5f, BoostAnim = boost, Events = { "zoom" } });
+            Func<float> now = () => GarageGames.Torque.XNA.TorqueEngineComponent.Instance.TorqueTime;
+            Assert.True(TickUntil(() => State(pc) == "idle" && now() > 600));
+
+            Assert.True(Drive(Keys(0, 0, 7), () => State(pc) == "boost"));
+            Assert.Same(boost, hero.AnimationData);
+            Assert.True(TickUntil(() => hero.Physics.VelocityX >= 75, 3));
+            float start = now();
+            Assert.True(TickUntil(() => State(pc) != "boost"));
+            Assert.InRange(now() - start, 180, 300);
+
+            Assert.False(Drive(Keys(0, 0, 7), () => State(pc) == "boost", 15));
+            Assert.True(TickUntil(() => now() - start > 800));
+            Game.Instance.EventManager.PostEvent("zoom");
+            Assert.True(TickUntil(() => State(pc) == "boost"));
+        }
     }
 }
