@@ -337,5 +337,28 @@ namespace PlatformerStarter.Tests
             Game.Instance.EventManager.PostEvent("zoom");
             Assert.True(TickUntil(() => State(pc) == "boost"));
         }
+
+        [Fact]
+        public void SwapReplacesThePlayerWithAClonedSwapActor()
+        {
+            Floor(0, 20, 200, 4);
+            T2DAnimatedSprite big = Sprite("big", 0, 0, new Actor_PlayerComponent { AbilitySwapActors = true });
+            big.Size = new Vector2(4, 10);
+            Player(big).SwapActor = big;
+            Actor_PlayerComponent pc = new Actor_PlayerComponent { AbilitySwapActors = true, SwapActor = big, SwapActorsAnim = Anim(), Lives = 2 };
+            T2DAnimatedSprite hero = Actor("hero", 0, 14, pc);
+            Assert.True(TickUntil(() => State(pc) == "idle"));
+
+            Assert.True(Drive(Keys(0, 0, 4), () => !hero.IsRegistered));
+            T2DAnimatedSprite swapped = TorqueObjectDatabase.Instance.FindObject<T2DAnimatedSprite>("hero");
+            Assert.Equal(new Vector2(4, 10), swapped.Size);
+            Assert.Equal(13, swapped.Position.Y);
+            Assert.Equal(2, Player(swapped).Lives);
+            Assert.Equal(new[] { Player(swapped) }, Controller.Movers);
+            Assert.Same(swapped, Game.Instance.GetPlayerActor(false));
+
+            Assert.True(TickUntil(() => State(Player(swapped)) == "idle"));
+            Assert.False(Drive(Keys(0, 0, 4), () => State(Player(swapped)) == "swapActors" || !swapped.IsRegistered, 10));
+        }
     }
 }
