@@ -551,14 +551,17 @@ namespace GarageGames.Torque.PlatformerFramework
         /// <summary>
         /// The move speed the step starts with (as the game's states left it) sets the horizontal
         /// velocity; then the move speed closes on the held direction (none while dead) for the
-        /// next step. Gravity in the air; on the ground the ground's vertical speed, and the jump; on
-        /// a ladder the climb speeds.
+        /// next step. Gravity, though the ground holds an actor on it at the ground's vertical speed;
+        /// on the ground the jump; on a ladder the climb speeds.
         /// </summary>
         internal void _updateMovement(float elapsed, bool onGround)
         {
             T2DPhysicsComponent physics = _actor.Physics;
-            float vertical = _Climbing ? (_moveSpeed.Y < 0f ? -_climbUpSpeed : (_moveSpeed.Y > 0f ? _climbDownSpeed : 0f))
-                           : (onGround ? _inheritedVelocity.Y : physics.Velocity.Y + _gravity * elapsed);
+            float vertical = physics.Velocity.Y + _gravity * elapsed;
+            if (onGround && (vertical - _inheritedVelocity.Y) * _gravity >= 0f)
+                vertical = _inheritedVelocity.Y;
+            if (_Climbing)
+                vertical = _moveSpeed.Y < 0f ? -_climbUpSpeed : (_moveSpeed.Y > 0f ? _climbDownSpeed : 0f);
             physics.Velocity = new Vector2(_moveSpeed.X + _inheritedVelocity.X, vertical);
 
             float target = !_alive ? 0f : (_moveRight ? _maxMoveSpeed : (_moveLeft ? -_maxMoveSpeed : 0f));

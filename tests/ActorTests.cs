@@ -360,5 +360,37 @@ namespace PlatformerStarter.Tests
             Assert.True(TickUntil(() => State(Player(swapped)) == "idle"));
             Assert.False(Drive(Keys(0, 0, 4), () => State(Player(swapped)) == "swapActors" || !swapped.IsRegistered, 10));
         }
+
+        [Fact]
+        public void ClimbsALadderUpAndDownHoldsOnItAndJumpsOff()
+        {
+            Floor(0, 20, 200, 4);
+            T2DSceneObject ladder = new T2DSceneObject { Position = new Vector2(10, -1), Size = new Vector2(2, 38) };
+            ladder.Components.AddComponent(new LadderComponent());
+            TorqueObjectDatabase.Instance.Register(ladder);
+            T2DAnimationData up = Anim(0.5f, true), hold = Anim(0.5f, true), down = Anim(0.5f, true), jump = Anim();
+            Actor_PlayerComponent pc = new Actor_PlayerComponent { ClimbUpAnim = up, ClimbIdleAnim = hold, ClimbDownAnim = down, ClimbJumpAnim = jump };
+            T2DAnimatedSprite hero = Actor("hero", 10, 14, pc, new Ability_JumpComponent());
+            Assert.True(TickUntil(() => State(pc) == "idle"));
+            Assert.False(Drive(Keys(0, 1), () => hero.Position.Y < 14, 10));
+
+            pc.AbilityClimb = true;
+            Assert.True(Drive(Keys(0, 1), () => hero.Position.Y < 0));
+            Assert.Equal("climbUp", State(pc));
+            Assert.Same(up, hero.AnimationData);
+            Assert.Equal(-30, hero.Physics.VelocityY);
+            Assert.True(TickUntil(() => State(pc) == "climbIdle"));
+            float y = hero.Position.Y;
+            Assert.False(TickUntil(() => hero.Position.Y != y, 10));
+            Assert.Same(hold, hero.AnimationData);
+
+            Assert.True(Drive(Keys(0, -1), () => State(pc) == "climbDown" && hero.AnimationData == down));
+            Assert.True(Drive(Keys(0, -1), () => State(pc) == "idle" && hero.Position.Y == 14));
+
+            Assert.True(Drive(Keys(0, 1), () => hero.Position.Y < 10));
+            Assert.True(Drive(Keys(0, 0, 0), () => State(pc) == "climbJump" && hero.Physics.VelocityY < -100));
+            Assert.Same(jump, hero.AnimationData);
+            Assert.True(TickUntil(() => State(pc) == "idle" && hero.Position.Y == 14));
+        }
     }
 }
