@@ -126,6 +126,16 @@ namespace PlatformerStarter.Tests
             return a.AnimationManager.CurrentState.StateName;
         }
 
+        /// <summary>Counts the dispatches that trigger a listener for the event (held by a scene object of its own).</summary>
+        private static Func<int> Heard(string evt)
+        {
+            int n = 0;
+            T2DSceneObject ears = new T2DSceneObject();
+            ears.Components.AddComponent(new Event_ListenerComponent { Events = { evt }, OnTriggered = l => n++ });
+            TorqueObjectDatabase.Instance.Register(ears);
+            return () => n;
+        }
+
         [Fact]
         public void PlayerSpawnsFallsLandsRunsAndTurns()
         {
@@ -391,6 +401,50 @@ namespace PlatformerStarter.Tests
             Assert.True(Drive(Keys(0, 0, 0), () => State(pc) == "climbJump" && hero.Physics.VelocityY < -100));
             Assert.Same(jump, hero.AnimationData);
             Assert.True(TickUntil(() => State(pc) == "idle" && hero.Position.Y == 14));
+        }
+
+        [Fact]
+        public void DamageDeathPopRespawnAtCheckpointWithEventsEffectsLivesAndGodMode()
+        {
+            Floor(0, 20, 400, 4);
+            Actor_PlayerComponent pc = new Actor_PlayerComponent { Armor = 10, Lives = 2, DieAnim = Anim(0.3f), DamageAnim = Anim(), AbilityParticleFX = true, OnDamagedEffect = new T2DParticleEffect(), OnDeathEffect = new T2DParticleEffect(), OnSpawnEffect = new T2DParticleEffect() };
+            pc.CallEvents.Add(new Actor_WorldComponent.callEvents { OnDamagedEvent = "hurt", OnDeathEvent = "died", OnSpawnedEvent = "born" });
+            Func<int> hurt = Heard("hurt"), died = Heard("died"), born = Heard("born");
+            Func<int> effects = () => TorqueObjectDatabase.Instance.FindObjects<T2DParticleEffect>().Count;
+            T2DAnimatedSprite hero = Actor("hero", 0, 14, pc);
+            Assert.True(TickUntil(() => State(pc) == "idle" && born() == 1));
+            pc.RespawnPosition = new Vector2(50, 0);
+
+            DevConsole.IsGodMode = true;
+            Assert.False(pc.TakeDamage(30, null));
+            pc.Kill(null);
+            Assert.Equal(100, pc.Health);
+            DevConsole.IsGodMode = false;
+
+            int fx = effects();
+            Assert.True(pc.TakeDamage(30, null));
+            Assert.Equal(80, pc.Health);
+            Assert.Equal(0, pc.Armor);
+            Assert.Equal("damage", State(pc));
+            Assert.Equal(fx + 1, effects());
+            Assert.True(TickUntil(() => hurt() == 1));
+
+            pc.Kill(null);
+            Assert.False(pc.Alive);
+            Assert.Equal(1, pc.Lives);
+            Assert.Equal(fx + 2, effects());
+            Assert.True(TickUntil(() => hero.Position.Y < 10 && died() == 1));
+            Assert.Equal("die", State(pc));
+            Assert.True(TickUntil(() => pc.Alive && born() == 2));
+            Assert.Equal(100, pc.Health);
+            Assert.Equal(1, effects());
+            Assert.True(TickUntil(() => State(pc) == "idle"));
+            Assert.Equal(new Vector2(50, 14), hero.Position);
+
+            pc.Kill(null);
+            Assert.True(TickUntil(() => !hero.IsRegistered));
+            Assert.Equal(0, pc.Lives);
+            Assert.Equal(2, born());
         }
     }
 }
