@@ -446,5 +446,30 @@ namespace PlatformerStarter.Tests
             Assert.Equal(0, pc.Lives);
             Assert.Equal(2, born());
         }
+
+        [Fact]
+        public void LastDeathWithSceneChangeOnDeathFadesToTheDeathScene()
+        {
+            Floor(0, 20, 200, 4);
+            Actor_PlayerComponent pc = new Actor_PlayerComponent { Lives = 2 };
+            T2DAnimatedSprite hero = Actor("hero", 0, 14, pc, new Ability_SceneChangeOnDeathComponent { DeathScene = { "gameover" } });
+            Assert.True(TickUntil(() => State(pc) == "idle"));
+            pc.Kill(null);
+            Assert.True(TickUntil(() => pc.Alive));
+            Assert.False(GUIScreenMgr.Instance.IsFading());
+
+            pc.Kill(null);
+            try
+            {
+                Assert.True(TickUntil(() => GUIScreenMgr.Instance.IsFading()));
+                Assert.Equal("gameover", GUIScreenMgr.Instance.NextScene);
+                Assert.Equal(0, pc.Lives);
+            }
+            finally
+            {
+                Game.Instance.GUIScreenMgr = new GUIScreenMgr();
+                Game.Instance.FadeAlpha = 0;
+            }
+        }
     }
 }
