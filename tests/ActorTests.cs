@@ -471,5 +471,34 @@ namespace PlatformerStarter.Tests
                 Game.Instance.FadeAlpha = 0;
             }
         }
+
+        [Fact]
+        public void EnemyPatrolsTurnsAtWallsAndLimitsThenFacesAndAttacksThePlayerByDistance()
+        {
+            Floor(0, 20, 400, 4);
+            Floor(60, 0, 4, 40);
+            T2DAnimatedSprite hero = Actor("hero", -150, 14, new Actor_PlayerComponent());
+            T2DAnimatedSprite hitbox = Sprite("hitbox", 0, 0, new Actor_MeleeComponent { MeleeDamage = 10 });
+            hitbox.Size = new Vector2(12, 4);
+            T2DAnimatedSprite bullet = Sprite("bullet", 0, 0, new Actor_WorldComponent { Gravity = 0 });
+            Actor_AIWalk ai = new Actor_AIWalk { InitialAIState = Actor_AIWalk._aiStatesList.Patrol, InitialDirection = Actor_AIComponent._enumAIDirection.Right, MaxMoveSpeed = 60, MeleeAttackDistance = 10, ShootAttackDistance = 30, AbilityShoot = true, ShootSpawnObject = bullet, ShootForce = 50, TimeBetweenShots = 1 };
+            T2DAnimatedSprite enemy = Sprite("enemy", 40, 14, new T2DWorldLimitComponent { MoveLimitMin = new Vector2(20, -100), MoveLimitMax = new Vector2(100, 100) }, ai, new Ability_MeleeAtackComponent { MeleeSpawnObject = hitbox, MeleeAnim = Anim(0.2f) });
+            TorqueObjectDatabase.Instance.Register(enemy);
+            Assert.True(enemy.TestObjectType(PlatformerData.EnemyObjectType));
+
+            Assert.True(TickUntil(() => enemy.Position.X >= 55.9f));
+            Assert.True(TickUntil(() => enemy.FlipX && enemy.Position.X < 50));
+            Assert.True(TickUntil(() => !enemy.FlipX && ai.CurrentDirection == Actor_AIComponent._enumAIDirection.Right, 120));
+            Assert.InRange(enemy.Position.X, 20, 25);
+
+            Func<int> spawned = () => TorqueObjectDatabase.Instance.FindObjects<T2DSceneObject>().Count(o => o.TestObjectType(PlatformerData.SpawnedObjectType));
+            Assert.Equal(0, spawned());
+            hero.Position = new Vector2(enemy.Position.X - 20, 14);
+            Assert.True(TickUntil(() => spawned() == 1));
+            Assert.True(enemy.FlipX);
+
+            hero.Position = new Vector2(enemy.Position.X - 7, 14);
+            Assert.True(TickUntil(() => ai.AnimationManager.CurrentState.StateName == "melee" && Player(hero).Health < 100));
+        }
     }
 }
