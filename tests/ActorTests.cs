@@ -32,6 +32,7 @@ namespace PlatformerStarter.Tests
                     TorqueObjectDatabase.Instance.Unregister(o);
             Game.Instance.EventManager.KillPermanentEvent("#playerJump");
             DevConsole.IsGodMode = false;
+            MelAuraComponent._tickDown = true;
         }
 
         private static T2DAnimationData Anim(float duration = 0.1f, bool cycle = false)
@@ -499,6 +500,68 @@ namespace PlatformerStarter.Tests
 
             hero.Position = new Vector2(enemy.Position.X - 7, 14);
             Assert.True(TickUntil(() => ai.AnimationManager.CurrentState.StateName == "melee" && Player(hero).Health < 100));
+        }
+
+        [Fact]
+        public void MelAurasMountByButtonsCombineIntoAcidAndDrainHealth()
+        {
+            Floor(0, 20, 200, 4);
+            foreach (string aura in new[] { "Fire", "Ice", "Acid" })
+                foreach (string part in new[] { "AuraTemplate", "AuraFore", "Particle" })
+                    TorqueObjectDatabase.Instance.Register(new T2DSceneObject { Name = aura + part, IsTemplate = true });
+            MelAuraComponent auras = new MelAuraComponent { AuraDownPerTick = 1, StartLevelWithTickDown = false };
+            Actor_PlayerComponent pc = new Actor_PlayerComponent();
+            T2DAnimatedSprite mel = Actor("mel", 0, 14, pc, auras);
+            Assert.False(TickUntil(() => pc.Health < 100, 10));
+
+            Assert.True(Drive(Keys(0, 0, 1), () => auras.currentAura == MelAuraComponent.Aura.Fire, 5));
+            Assert.NotNull(mel.GetMountedObject("FireAuraLink"));
+            Assert.NotNull(mel.GetMountedObject("FireLinkParticle"));
+            Assert.True(Drive(Keys(0, 0, 1, 2), () => auras.currentAura == MelAuraComponent.Aura.Acid, 5));
+            Assert.Null(mel.GetMountedObject("FireAuraLink"));
+            Assert.NotNull(mel.GetMountedObject("AcidLinkFore"));
+            Assert.True(TickUntil(() => auras.currentAura == MelAuraComponent.Aura.None, 5));
+            Assert.Null(mel.GetMountedObject("AcidLinkFore"));
+
+            auras.ToggleTickDown();
+            Assert.True(TickUntil(() => pc.Health < 95, 10));
+            auras.AuraDownPerTick = 100;
+            Assert.True(TickUntil(() => !pc.Alive, 5));
+        }
+
+        [Fact]
+        public void CameraDummyLeadsMelByHerVelocityAndCarriesTheCamera()
+        {
+            T2DSceneCamera camera = (T2DSceneCamera)T2DSceneGraph.Instance.Camera;
+            Vector2 home = camera.Position;
+            T2DSceneObject early = new T2DSceneObject { Position = new Vector2(7, 7) };
+            early.Components.AddComponent(new CameraDummy());
+            TorqueObjectDatabase.Instance.Register(early);
+            Assert.Contains("CameraDummy: Couldn't Find Mel!!!", StartTests.ReadLog());
+
+            T2DSceneObject mel = new T2DSceneObject { Name = "mel", Position = new Vector2(100, 0) };
+            mel.Components.AddComponent(new T2DPhysicsComponent { Velocity = new Vector2(10, 0) });
+            mel.Components.AddComponent(new MelAuraComponent());
+            TorqueObjectDatabase.Instance.Register(mel);
+            T2DSceneObject dummy = new T2DSceneObject();
+            dummy.Components.AddComponent(new CameraDummy { MountForce = 10 });
+            try
+            {
+                TorqueObjectDatabase.Instance.Register(dummy);
+                Assert.Equal(mel.Position, dummy.Position);
+                Assert.Same(dummy, camera.MountedTo);
+                Assert.True(TickUntil(() => dummy.Position.X - mel.Position.X > 20, 30));
+                Assert.InRange(dummy.Position.X - mel.Position.X, 20, 25);
+                Assert.InRange(camera.Position.X, home.X + 1, dummy.Position.X - 1);
+                Assert.True(TickUntil(() => Math.Abs(camera.Position.X - dummy.Position.X) < 3));
+                Assert.Equal(new Vector2(7, 7), early.Position);
+            }
+            finally
+            {
+                camera.Dismount();
+                camera.UseMountForce = false;
+                camera.Position = home;
+            }
         }
     }
 }
