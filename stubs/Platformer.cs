@@ -1,8 +1,9 @@
 // Stand-in for the engine's platformer framework (GarageGames.Torque.PlatformerFramework, and the
 // GarageGames.Torque.Platformer namespace): the named-state machine (FSM), actors (movement flags,
-// gravity, ground contact with platform-type objects, jump and jump-down, damage, death, lives and
-// respawn), the actor animation manager and its states, controllers possessing movers, the AI
-// controller and its states, solid platforms, triggers, spawn points and the checkpoint manager.
+// gravity, ground contact with platform-type objects, jump and jump-down, climbing, damage, death,
+// lives and respawn), the actor animation manager and its states, controllers possessing movers,
+// the AI controller and its states, solid platforms, ladders (the game names no ladder type: the
+// LadderComponent is what a scene would add), triggers, spawn points and the checkpoint manager.
 // Written from the game's calls only.
 using System;
 using System.Collections.Generic;
