@@ -106,12 +106,6 @@ namespace PlatformerStarter.Tests
             }
         }
 
-        private bool Drive(Move move, int frames)
-        {
-            int n = 0;
-            return Drive(move, () => n++ >= frames, frames + 1);
-        }
-
         private bool TickUntil(Func<bool> until, int max = 90)
         {
             return Drive(Keys(), until, max);
@@ -144,9 +138,8 @@ namespace PlatformerStarter.Tests
             T2DAnimationData spawn = Anim(), land = Anim(), idle = Anim(0.5f, true), run = Anim(0.5f, true);
             Actor_PlayerComponent pc = new Actor_PlayerComponent { SpawnAnim = spawn, LandingAnim = land, IdleAnim = idle, RunAnim = run, FallAnim = Anim() };
             pc.CallEvents.Add(new Actor_WorldComponent.callEvents { OnSpawnedEvent = "heroSpawned" });
-            bool spawned = false;
-            Event_ListenerComponent heard = new Event_ListenerComponent { Events = { "heroSpawned" }, OnTriggered = l => spawned = true };
-            T2DAnimatedSprite hero = Actor("hero", 0, 0, pc, heard);
+            Func<int> spawned = Heard("heroSpawned");
+            T2DAnimatedSprite hero = Actor("hero", 0, 0, pc);
 
             Assert.Same(hero, Game.Instance.GetPlayerActor(false));
             Assert.Contains(pc, Controller.Movers);
@@ -154,7 +147,7 @@ namespace PlatformerStarter.Tests
             Assert.Same(spawn, hero.AnimationData);
             Assert.True(TickUntil(() => State(pc) == "idle" && hero.AnimationData == land));
             Assert.True(TickUntil(() => hero.AnimationData == idle));
-            Assert.True(spawned);
+            Assert.Equal(1, spawned());
             Assert.InRange(hero.Position.Y, 13f, 14.5f);
 
             Assert.True(Drive(Keys(1), () => hero.Position.X > 10));
@@ -163,6 +156,9 @@ namespace PlatformerStarter.Tests
             Assert.False(hero.FlipX);
             Assert.True(Drive(Keys(-1), () => hero.FlipX && hero.Physics.VelocityX < -40));
             Assert.True(TickUntil(() => State(pc) == "idle" && Math.Abs(hero.Physics.VelocityX) < 1));
+
+            Controller.SetupInputMap("data/nocontrols.xml");
+            Assert.Contains("Could not load controls file 'data/nocontrols.xml'", StartTests.ReadLog());
         }
 
         [Fact]
@@ -219,7 +215,7 @@ namespace PlatformerStarter.Tests
             Assert.True(Drive(Keys(0, 0, 1), () => State(pc) == "crouch" && hero.AnimationData == crouch));
             Assert.Equal(0, top());
             Assert.Equal(4, ((T2DPolyImage)hero.Collision.Images[0]).CollisionPoly[2].Y);
-            Assert.True(Drive(Keys(1, 0, 1), 20));
+            Assert.True(Drive(Keys(1, 0, 1), () => hero.Position.X > 3));
             Assert.Equal("crouchWalk", State(pc));
             Assert.Same(crouchWalk, hero.AnimationData);
             Assert.InRange(hero.Physics.VelocityX, 1, 20);
