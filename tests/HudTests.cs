@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Xunit;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using GarageGames.Torque.Core;
 using GarageGames.Torque.GUI;
 using GarageGames.Torque.MathUtil;
@@ -48,16 +46,6 @@ namespace PlatformerStarter.Tests
                 if (o != null)
                     TorqueObjectDatabase.Instance.Unregister(o);
             Game.Instance.PersistenceManager.ClearAllValues();
-        }
-
-        /// <summary>Holds a key for a frame, then releases it (the list MonoGame's SDL key events fill).</summary>
-        internal static void Press(GameFixture game, Keys key)
-        {
-            List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            keys.Add(key);
-            game.Tick();
-            keys.Remove(key);
-            game.Tick();
         }
 
         /// <summary>Ticks until the condition holds (at most 300 frames).</summary>

@@ -84,7 +84,7 @@ namespace PlatformerStarter.Tests
             Assert.Same(pause, Game.Instance.PauseScreenMaterial);
             Host.TickUntil(_game, () => !_screens.IsFading());
 
-            Host.Press(_game, Keys.Enter);
+            KeyInput.Press(_game, Keys.Enter);
             Assert.True(_screens.IsFading());
             FinishLoading(file);
             Assert.False(o.IsRegistered);
@@ -141,20 +141,20 @@ namespace PlatformerStarter.Tests
             Assert.Same(lit, buttons[0].Material);
             Assert.Same(idle, buttons[1].Material);
 
-            Host.Press(_game, Keys.Down);
+            KeyInput.Press(_game, Keys.Down);
             Assert.Same(idle, buttons[0].Material);
             Assert.Same(lit, buttons[1].Material);
             Game.Instance.PersistenceManager.SetStringValue("player-lives", "2");
-            Host.Press(_game, Keys.Enter);  // no scene: a warning, and the saved values go
+            KeyInput.Press(_game, Keys.Enter);  // no scene: a warning, and the saved values go
             Assert.Same(pressed, buttons[1].Material);
             Assert.True(Host.Logged("No scene associated with this GUIScreenBtnComponent!"));
             Assert.True(Game.Instance.PersistenceManager.IsManagerEmpty());
 
-            Host.Press(_game, Keys.Up);
-            Host.Press(_game, Keys.Up);  // wraps round to the bottom button
+            KeyInput.Press(_game, Keys.Up);
+            KeyInput.Press(_game, Keys.Up);  // wraps round to the bottom button
             Assert.Same(pressed, buttons[2].Material);
             Assert.Same(idle, buttons[1].Material);
-            Host.Press(_game, Keys.Enter);
+            KeyInput.Press(_game, Keys.Enter);
             FinishLoading(file);
             Assert.False(buttons[2].IsRegistered);
         }
