@@ -449,6 +449,8 @@ namespace GarageGames.Torque.Sim
     public class InputManager
     {
         private static InputManager _instance = new InputManager();
+        private static readonly Keys[] _allKeys = (Keys[])Enum.GetValues(typeof(Keys));
+        private static readonly Buttons[] _allButtons = (Buttons[])Enum.GetValues(typeof(Buttons));
         private List<InputMap> _maps = new List<InputMap>();
         private KeyboardState _oldKeys;
         private GamePadState _oldPad;
@@ -482,9 +484,9 @@ namespace GarageGames.Torque.Sim
         {
             KeyboardState keys = Keyboard.GetState();
             GamePadState pad = GamePad.GetState(PlayerIndex.One);
-            foreach (Keys k in Enum.GetValues(typeof(Keys)))
+            foreach (Keys k in _allKeys)
                 _fire(0, (int)k, keys.IsKeyDown(k), _oldKeys.IsKeyDown(k));
-            foreach (Buttons b in Enum.GetValues(typeof(Buttons)))
+            foreach (Buttons b in _allButtons)
                 _fire(1, (int)b, pad.IsButtonDown(b), _oldPad.IsButtonDown(b));
             _oldKeys = keys;
             _oldPad = pad;
