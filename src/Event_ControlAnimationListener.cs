@@ -165,6 +165,11 @@ namespace PlatformerStarter
 				Game.Instance.EventManager.RegisterListener(this);
 				ProcessList.Instance.AddTickCallback(owner, this);
 				OnTriggered = ControlAnimationEvent;
+				// The sprite's own order is the forward list and its reverse is built once here,
+				// so Forward and Reverse only swap a list in.
+				forwardFrames = _sprite.AnimationData.AnimationFramesList;
+				reverseFrames = new List<RectangleF>(forwardFrames);
+				reverseFrames.Reverse();
 
 				//stop the sprite from playing on its own;
 				if (_sprite.PlayOnLoad == true)
@@ -187,7 +192,7 @@ namespace PlatformerStarter
 				ControlUnit copy = (ControlUnit)obj;
 				copy.AnimationAction = AnimationAction;
 				copy.FinishCurrentAnimationBeforeAction = FinishCurrentAnimationBeforeAction;
-				// The frame lists are shared, not duplicated, so both units rebuild the same
+				// The frame lists are shared, not duplicated, so both units swap in the same
 				// lists.
 				copy.reverseFrames = reverseFrames;
 				copy.forwardFrames = forwardFrames;
@@ -232,11 +237,6 @@ namespace PlatformerStarter
 						// triggers leave playback alone.
 						if (_sprite.AnimationData.AnimationFramesList != forwardFrames)
 						{
-							forwardFrames.Clear();
-							reverseFrames.Clear();
-							forwardFrames.AddRange(_sprite.AnimationData.AnimationFramesList);
-							reverseFrames.AddRange(forwardFrames);
-							reverseFrames.Reverse();
 							_sprite.AnimationData.AnimationFramesList = forwardFrames;
 							_sprite.PlayAnimation();
 							// The lists run in opposite order, so the position is mirrored: with
@@ -245,15 +245,8 @@ namespace PlatformerStarter
 						}
 						break;
 					case (AnimationControls.Reverse):
-						// Rebuilding both lists from whatever list is current keeps the two in
-						// opposite order to each other.
 						if (_sprite.AnimationData.AnimationFramesList != reverseFrames)
 						{
-							forwardFrames.Clear();
-							reverseFrames.Clear();
-							forwardFrames.AddRange(_sprite.AnimationData.AnimationFramesList);
-							reverseFrames.AddRange(forwardFrames);
-							reverseFrames.Reverse();
 							_sprite.AnimationData.AnimationFramesList = reverseFrames;
 							_sprite.PlayAnimation();
 							_sprite.SetAnimationFrame(Convert.ToUInt32(_sprite.FinalFrame) - CachedFrame);

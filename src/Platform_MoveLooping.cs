@@ -121,7 +121,7 @@ namespace PlatformerStarter
 
 		/// <summary>
 		/// Until the first move, only WaitForEventTrigger platforms react to events. A passing
-		/// trigger toggles motion: it starts a stopped platform and stops a running one.
+		/// trigger starts a stopped platform; with ToggleOnTrigger it also stops a running one.
 		/// </summary>
 		public virtual void RespondToEvents(Queue<string> raisedEvents)
 		{
@@ -174,7 +174,7 @@ namespace PlatformerStarter
 				{
 					Start();
 				}
-				else
+				else if (_toggle)
 				{
 					Stop();
 					this._paused = true;

@@ -497,6 +497,9 @@ namespace GarageGames.Torque.T2D
         internal void UpdateScene(float dt)
         {
             List<T2DSceneObject> objects = Objects;
+            _before.Clear();
+            foreach (T2DSceneObject o in objects)
+                _before[o] = o.Position;
             foreach (T2DSceneObject o in objects)
             {
                 if (!o.IsRegistered || o.MarkForDelete)
@@ -544,7 +547,16 @@ namespace GarageGames.Torque.T2D
                 limit.OnWorldLimit(o, null, info, ref resolve, ref material);
         }
 
-        /// <summary>Each overlapping pair whose type the first collides with gets its callbacks.</summary>
+        /// <summary>Positions at the start of this tick's update, to tell where a pair first touched.</summary>
+        private Dictionary<T2DSceneObject, Vector2> _before = new Dictionary<T2DSceneObject, Vector2>();
+
+        /// <summary>
+        /// Each overlapping pair whose type the first collides with gets its callbacks. A pair that was
+        /// apart before this tick, with a platform-type (solid) second object, is met where the bounds
+        /// first touched: the first object goes back to the edge along its motion (on the axis it went
+        /// in least when it moved on both; its motion along the surface stays). It goes on to where it
+        /// moved only when its callbacks take no resolve and leave its velocity as it was.
+        /// </summary>
         private void _collide(List<T2DSceneObject> objects)
         {
             foreach (T2DSceneObject a in objects)
@@ -563,7 +575,21 @@ namespace GarageGames.Torque.T2D
                     if (overlap.X <= 0 || overlap.Y <= 0)
                         continue;
                     T2DCollisionInfo info = new T2DCollisionInfo();
-                    if (overlap.X < overlap.Y)
+                    Vector2 ours, theirs, cut = Vector2.Zero;
+                    Vector2 side = d;
+                    if (_before.TryGetValue(a, out ours) && _before.TryGetValue(b, out theirs))
+                        side = ours - theirs;
+                    Vector2 gap = new Vector2(Math.Abs(side.X), Math.Abs(side.Y)) - (a.Size + b.Size) / 2f;
+                    if ((gap.X >= 0 || gap.Y >= 0) && b.TestObjectType(PlatformerFramework.PlatformerData.PlatformObjectType))
+                    {
+                        Vector2 moved = d - side;
+                        bool alongX = moved.Y == 0 || (moved.X != 0 && overlap.X < overlap.Y);
+                        info.Normal = alongX ? new Vector2(Math.Sign(side.X), 0) : new Vector2(0, Math.Sign(side.Y));
+                        Vector2 edge = b.Position + info.Normal * (a.Size + b.Size) / 2f;
+                        cut = alongX ? new Vector2(edge.X - a.Position.X, 0) : new Vector2(0, edge.Y - a.Position.Y);
+                        a.Position += cut;
+                    }
+                    else if (overlap.X < overlap.Y)
                     {
                         info.Normal = new Vector2(d.X < 0 ? -1 : 1, 0);
                         info.Penetration = overlap.X;
@@ -575,8 +601,11 @@ namespace GarageGames.Torque.T2D
                     }
                     T2DResolveCollisionDelegate resolve = ca.ResolveCollision;
                     T2DCollisionMaterial material = null;
+                    Vector2 velocity = a.Physics != null ? a.Physics.Velocity : Vector2.Zero;
                     if (ca.OnCollision != null)
                         ca.OnCollision(a, b, info, ref resolve, ref material);
+                    if (cut != Vector2.Zero && resolve == null && (a.Physics != null ? a.Physics.Velocity : Vector2.Zero) == velocity)
+                        a.Position -= cut;
                     if (resolve != null && a.IsRegistered)
                     {
                         resolve(a, b, ref info, material, false);

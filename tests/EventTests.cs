@@ -191,7 +191,7 @@ namespace PlatformerStarter.Tests
         // ---- E5 ControlAnimation, E17 SwapAnimation, E18 SwapMaterial
 
         [Fact]
-        public void ControlAnimationParksTheSpriteAndPlaysOrStopsItOnEvents()
+        public void ControlAnimationParksTheSpritePlaysStopsAndTurnsItOnEvents()
         {
             Event_ControlAnimationListener.ControlUnit play = new Event_ControlAnimationListener.ControlUnit();
             play.Events.Add("e5play");
@@ -202,8 +202,11 @@ namespace PlatformerStarter.Tests
             Event_ControlAnimationListener.ControlUnit reverse = new Event_ControlAnimationListener.ControlUnit();
             reverse.Events.Add("e5rev");
             reverse.AnimationAction = Event_ControlAnimationListener.ControlUnit.AnimationControls.Reverse;
+            Event_ControlAnimationListener.ControlUnit forward = new Event_ControlAnimationListener.ControlUnit();
+            forward.Events.Add("e5fwd");
+            forward.AnimationAction = Event_ControlAnimationListener.ControlUnit.AnimationControls.Forward;
             Event_ControlAnimationListener control = new Event_ControlAnimationListener();
-            control.ControlUnits = new List<Event_ControlAnimationListener.ControlUnit> { play, stop, reverse };
+            control.ControlUnits = new List<Event_ControlAnimationListener.ControlUnit> { play, stop, reverse, forward };
             T2DAnimatedSprite sprite = new T2DAnimatedSprite();
             sprite.AnimationData = Anim(4);
             sprite.Components.AddComponent(control);
@@ -224,6 +227,12 @@ namespace PlatformerStarter.Tests
             _game.Tick(2);
             Assert.Equal(3, sprite.AnimationData.AnimationFramesList[0].X);
             Assert.Equal(3 - frame, sprite.CurrentFrame);
+            Events.PostEvent("e5fwd");
+            _game.Tick(2);
+            Assert.Equal(0, sprite.AnimationData.AnimationFramesList[0].X);
+            Events.PostEvent("e5rev");
+            _game.Tick(2);
+            Assert.Equal(3, sprite.AnimationData.AnimationFramesList[0].X);
         }
 
         [Fact]

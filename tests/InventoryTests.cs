@@ -174,6 +174,26 @@ namespace PlatformerStarter.Tests
         }
 
         [Fact]
+        public void APickupFallingFasterThanItsHeightRestsOnTheFloorWhereAPlayerStandingThereCollectsIt()
+        {
+            Ground();
+            Pickup_Inventory coin = new Pickup_Inventory();
+            coin.Gravity = 3;
+            Pickup_Inventory.InventoryModifier mod = new Pickup_Inventory.InventoryModifier();
+            mod.InventoryItem = "coins";
+            mod.Modifier = 1;
+            coin.InventoryMod.Add(mod);
+            T2DSceneObject pickup = Pickup(new Vector2(0, -15), coin);
+            _game.Tick(40);
+            Assert.Equal(8.5f, pickup.Position.Y);
+
+            mod.Object = Player("player", new Vector2(0, 8.5f));
+            _game.Tick();
+            Assert.Equal(1, _coins.CurrentValue);
+            Assert.False(pickup.IsRegistered);
+        }
+
+        [Fact]
         public void PlayerPickupOnAPlatformHurtsArmsAndAddsALifeToThePlayerTouchingIt()
         {
             T2DAnimatedSprite player = Player("player", new Vector2(20, 0));

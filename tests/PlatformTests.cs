@@ -129,6 +129,9 @@ namespace PlatformerStarter.Tests
             Assert.True(waiting.IsRunning);
             Assert.False(empty.IsRunning);
             Assert.Equal(Vector2.Zero, b.Position);
+            Game.Instance.EventManager.PostEvent("pGo"); // without ToggleOnTrigger it keeps running
+            _game.Tick(2);
+            Assert.True(waiting.IsRunning);
 
             T2DSceneObject template = new T2DSceneObject();
             template.Components.AddComponent(new T2DPhysicsComponent());
