@@ -547,15 +547,19 @@ namespace GarageGames.Torque.T2D
                 limit.OnWorldLimit(o, null, info, ref resolve, ref material);
         }
 
+        /// <summary>Overlaps smaller than this count as touching (rounding on resting contacts).</summary>
+        private const float _touching = 0.001f;
+
         /// <summary>Positions at the start of this tick's update, to tell where a pair first touched.</summary>
         private Dictionary<T2DSceneObject, Vector2> _before = new Dictionary<T2DSceneObject, Vector2>();
 
         /// <summary>
         /// Each overlapping pair whose type the first collides with gets its callbacks. A pair that was
         /// apart before this tick, with a platform-type (solid) second object, is met where the bounds
-        /// first touched: the first object goes back to the edge along its motion (on the axis it went
-        /// in least when it moved on both; its motion along the surface stays). It goes on to where it
-        /// moved only when its callbacks take no resolve and leave its velocity as it was.
+        /// first touched: the first object goes back to the edge on the side it came from, on the axis it
+        /// was apart on (the one it is least inside when apart on both; its motion along the surface
+        /// stays). It goes on to where it moved only when its callbacks take no resolve and leave its
+        /// velocity as it was.
         /// </summary>
         private void _collide(List<T2DSceneObject> objects)
         {
@@ -580,10 +584,10 @@ namespace GarageGames.Torque.T2D
                     if (_before.TryGetValue(a, out ours) && _before.TryGetValue(b, out theirs))
                         side = ours - theirs;
                     Vector2 gap = new Vector2(Math.Abs(side.X), Math.Abs(side.Y)) - (a.Size + b.Size) / 2f;
-                    if ((gap.X >= 0 || gap.Y >= 0) && b.TestObjectType(PlatformerFramework.PlatformerData.PlatformObjectType))
+                    bool apartX = gap.X > -_touching, apartY = gap.Y > -_touching;
+                    if ((apartX || apartY) && b.TestObjectType(PlatformerFramework.PlatformerData.PlatformObjectType))
                     {
-                        Vector2 moved = d - side;
-                        bool alongX = moved.Y == 0 || (moved.X != 0 && overlap.X < overlap.Y);
+                        bool alongX = !apartY || (apartX && overlap.X < overlap.Y);
                         info.Normal = alongX ? new Vector2(Math.Sign(side.X), 0) : new Vector2(0, Math.Sign(side.Y));
                         Vector2 edge = b.Position + info.Normal * (a.Size + b.Size) / 2f;
                         cut = alongX ? new Vector2(edge.X - a.Position.X, 0) : new Vector2(0, edge.Y - a.Position.Y);
