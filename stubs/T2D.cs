@@ -1,6 +1,6 @@
 // Stand-in for the engine's 2D scene (GarageGames.Torque.T2D): scene objects, the scene graph
 // and camera, physics (velocity integrates position), collision (axis-aligned bounds, callbacks
-// while objects overlap), world limits, link points and mounting, sprites, animation data and
+// while objects overlap, a solid met where it is first touched), world limits, link points and mounting, sprites, animation data and
 // particle effects. Nothing is drawn: sprites and particles only keep their state.
 using System;
 using System.Collections.Generic;
