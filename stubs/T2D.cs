@@ -1,7 +1,8 @@
 // Stand-in for the engine's 2D scene (GarageGames.Torque.T2D): scene objects, the scene graph
 // and camera, physics (velocity integrates position), collision (axis-aligned bounds, callbacks
-// while objects overlap, a solid met where it is first touched), world limits, link points and mounting, sprites, animation data and
-// particle effects. Nothing is drawn: sprites and particles only keep their state.
+// while objects overlap, a solid met where it is first touched), world limits, link points and
+// mounting, sprites, animation data and particle effects. Nothing is drawn: sprites and
+// particles only keep their state.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -605,10 +606,10 @@ namespace GarageGames.Torque.T2D
                     }
                     T2DResolveCollisionDelegate resolve = ca.ResolveCollision;
                     T2DCollisionMaterial material = null;
-                    Vector2 velocity = a.Physics != null ? a.Physics.Velocity : Vector2.Zero;
+                    Vector2? velocity = a.Physics?.Velocity;
                     if (ca.OnCollision != null)
                         ca.OnCollision(a, b, info, ref resolve, ref material);
-                    if (cut != Vector2.Zero && resolve == null && (a.Physics != null ? a.Physics.Velocity : Vector2.Zero) == velocity)
+                    if (cut != Vector2.Zero && resolve == null && a.Physics?.Velocity == velocity)
                         a.Position -= cut;
                     if (resolve != null && a.IsRegistered)
                     {
