@@ -283,9 +283,9 @@ namespace PlatformerStarter
                 return;
             }
 
-            // Arrival means within 1 unit of the destination; _reachedNode then snaps the position
-            // exactly.
-            if (Vector2.Distance(_destination, _sceneObject.Position) < 1f)
+            // Arrival means within 1 unit of the destination, or within this tick's step so a fast
+            // platform cannot pass it; _reachedNode then snaps the position exactly.
+            if (Vector2.Distance(_destination, _sceneObject.Position) < Math.Max(1f, _sceneObject.Physics.Velocity.Length() * elapsed))
             {
                 _arrived = true;
             }

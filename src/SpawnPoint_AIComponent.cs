@@ -93,10 +93,9 @@ namespace PlatformerStarter
                 //Copy over this-object's world limits to new object
                 if (SceneObject.WorldLimit != null)
                 {
-                    // The new component is discarded at once. t2dwlcomp then refers to this spawn
-                    // point's own world limit component.
+                    // A new component holding a copy of this spawn point's world limit settings.
                     T2DWorldLimitComponent t2dwlcomp = new T2DWorldLimitComponent();
-                    t2dwlcomp = SceneObject.WorldLimit;
+                    SceneObject.WorldLimit.CopyTo(t2dwlcomp);
                     if (newSpawnObject.WorldLimit != null)
                     {
                         // When the clone already has a world limit, only the move limits are
@@ -106,8 +105,7 @@ namespace PlatformerStarter
                     }
                     else
                     {
-                        // Otherwise the spawn point's own world limit component instance is added
-                        // to the spawned object.
+                        // Otherwise the copy is added to the spawned object.
                         newSpawnObject.Components.AddComponent(t2dwlcomp);
  
                     }

@@ -257,7 +257,9 @@ namespace PlatformerStarter.Tests
             {
                 Assert.Equal(limits.MoveLimitMin, enemy.WorldLimit.MoveLimitMin);
                 Assert.Equal(limits.MoveLimitMax, enemy.WorldLimit.MoveLimitMax);
+                Assert.NotSame(limits, enemy.WorldLimit); // each enemy its own, the spawn point keeps its own
             }
+            Assert.Same(spo, limits.Owner);
             Remove(spo, target);
             Remove(sp.SpawnedObjects.ToArray());
         }
