@@ -121,6 +121,14 @@ namespace PlatformerStarter
                 get { return _invItemCurrentValue; }
                 set { _invItemCurrentValue = value; }
             }
+
+            /// <summary>
+            /// A copy of this slot, with its limits, events and current count.
+            /// </summary>
+            public InventorySlot Copy()
+            {
+                return (InventorySlot)MemberwiseClone();
+            }
         }
 
         protected List<InventorySlot> _Inventory = new List<InventorySlot>();
@@ -320,9 +328,11 @@ namespace PlatformerStarter
         {
             base.CopyTo(obj);
             Inventory_Manager b = obj as Inventory_Manager;
-            // The copy gets the same list object, so source and copy share their slots; a count
-            // changed on one shows on both.
-            b.Inventory = this.Inventory;
+            // The copy gets its own copy of each slot, so a count changed on one does not show on
+            // the other.
+            b.Inventory = new List<InventorySlot>();
+            foreach (InventorySlot slot in this.Inventory)
+                b.Inventory.Add(slot.Copy());
         }
 
         protected override bool _OnRegister(TorqueObject owner)

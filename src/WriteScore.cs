@@ -52,7 +52,7 @@ namespace PlatformerStarter
             _GUIHUDTimerTextStyle.FontType = "data\\fonts\\BPNumbers";
 
             // This compares the exact runtime type name, so any subclass of T2DSceneObject takes
-            // the else branch and is read as a T2DStaticSprite.
+            // the else branch, which reads it through the same base type.
             if(Owner.GetType().Name == "T2DSceneObject")
             {
                 _pos = new Vector2((Owner as T2DSceneObject).Position.X, (Owner as T2DSceneObject).Position.Y);
@@ -60,8 +60,8 @@ namespace PlatformerStarter
             }
             else
             {
-                GarageGames.Torque.T2D.T2DStaticSprite tempSprite = new GarageGames.Torque.T2D.T2DStaticSprite();
-                tempSprite = Owner as GarageGames.Torque.T2D.T2DStaticSprite;
+                GarageGames.Torque.T2D.T2DSceneObject tempSprite = new GarageGames.Torque.T2D.T2DStaticSprite();
+                tempSprite = Owner as GarageGames.Torque.T2D.T2DSceneObject;
                 _pos = new Vector2(tempSprite.Position.X, tempSprite.Position.Y);
                 _size = new Vector2(tempSprite.Size.X, tempSprite.Size.Y);
             }
@@ -160,6 +160,7 @@ namespace PlatformerStarter
         public override void CopyTo(TorqueComponent obj)
         {
             base.CopyTo(obj);
+            (obj as WriteScore).HealthOnNextLevel = HealthOnNextLevel;
         }
         #endregion
     }

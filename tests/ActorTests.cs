@@ -239,12 +239,12 @@ namespace PlatformerStarter.Tests
 
             Assert.True(Drive(Keys(0, 0, 2), () => shots().Count == 1));
             Assert.Equal("shoot", State(Player(hero)));
-            Assert.Equal(1, inventory.Inventory[0].CurrentValue);
+            Assert.Equal(1, hero.Components.FindComponent<Inventory_Manager>().Inventory[0].CurrentValue);
             Assert.True(TickUntil(() => shots()[0].Position.X < -5, 10));
             Assert.True(shots()[0].Physics.VelocityX < -60);
 
             Assert.True(Drive(Keys(0, 0, 2), () => shots().Count == 2, 30));
-            Assert.Equal(0, inventory.Inventory[0].CurrentValue);
+            Assert.Equal(0, hero.Components.FindComponent<Inventory_Manager>().Inventory[0].CurrentValue);
             Assert.False(Drive(Keys(0, 0, 2), () => shots().Count > 2, 30));
         }
 

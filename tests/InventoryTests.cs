@@ -136,6 +136,20 @@ namespace PlatformerStarter.Tests
             Assert.True(heard[0]);
         }
 
+        [Fact]
+        public void AClonedInventoryKeepsItsOwnCounts()
+        {
+            T2DSceneObject template = new T2DSceneObject();
+            Inventory_Manager inventory = new Inventory_Manager();
+            inventory.Inventory.Add(new Inventory_Manager.InventorySlot { ItemName = "coins", InitialValue = 2, MaximumValue = 9 });
+            template.Components.AddComponent(inventory);
+            T2DSceneObject clone = (T2DSceneObject)template.Clone();
+            Pickup_Inventory.InventoryModifier mod = new Pickup_Inventory.InventoryModifier { Object = clone, InventoryItem = "coins", Modifier = 1, PickupSound = "" };
+            Inventory_Manager.Instance.Update_Inventory(new List<Pickup_Inventory.InventoryModifier> { mod });
+            Assert.Equal(3, clone.Components.FindComponent<Inventory_Manager>().Inventory[0].CurrentValue);
+            Assert.Equal(2, inventory.Inventory[0].CurrentValue);
+        }
+
         /// <summary>The README's example, plus two harmless mistakes: an item the inventory lacks, an actor with no inventory.</summary>
         [Fact]
         public void InventoryPickupFallsOntoThePlatformAndThePlayerCollectsIt()
@@ -178,6 +192,7 @@ namespace PlatformerStarter.Tests
         {
             Ground();
             Pickup_Inventory coin = new Pickup_Inventory();
+            coin.PlayerOnly = false;
             coin.Gravity = 3;
             Pickup_Inventory.InventoryModifier mod = new Pickup_Inventory.InventoryModifier();
             mod.InventoryItem = "coins";
@@ -186,6 +201,7 @@ namespace PlatformerStarter.Tests
             T2DSceneObject pickup = Pickup(new Vector2(0, -15), coin);
             _game.Tick(40);
             Assert.Equal(8.5f, pickup.Position.Y);
+            Assert.True(pickup.IsRegistered);
 
             mod.Object = Player("player", new Vector2(0, 8.5f));
             _game.Tick();
@@ -269,17 +285,19 @@ namespace PlatformerStarter.Tests
             hud.Name = "hud";
             hud.Components.AddComponent(timer);
             Register(hud);
-            WriteScore score = new WriteScore();
-            score.HealthOnNextLevel = 500;
-            T2DSceneObject board = new T2DSceneObject();
-            board.Components.AddComponent(score);
-            TorqueObjectDatabase.Instance.Register(board);
+            foreach (T2DSceneObject board in new[] { new T2DSceneObject(), new T2DAnimatedSprite() })
+            {
+                WriteScore score = new WriteScore();
+                score.HealthOnNextLevel = 500;
+                board.Components.AddComponent(score);
+                TorqueObjectDatabase.Instance.Register(board);
 
-            GUIControl window = score.GUI;
-            Assert.Same(GUICanvas.Instance, window.Folder);
-            Assert.Equal("50", ((GUIText)Assert.Single(window)).Text);
-            TorqueObjectDatabase.Instance.Unregister(board);
-            window.Folder = null;
+                GUIControl window = score.GUI;
+                Assert.Same(GUICanvas.Instance, window.Folder);
+                Assert.Equal("50", ((GUIText)Assert.Single(window)).Text);
+                TorqueObjectDatabase.Instance.Unregister(board);
+                window.Folder = null;
+            }
             timer.GUI.Folder = null;
             Assert.Equal(500, Game.Instance.PersistenceManager.GetFloatValue("player-health"));
             Assert.Equal(0, Game.Instance.PersistenceManager.GetFloatValue("leveltime"));
