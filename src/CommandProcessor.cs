@@ -52,16 +52,20 @@ namespace PlatformerStarter
 				nextArgument = 0;
 			}
 
+			// A keyword with nothing after it names no child; the caller logs the failure and help.
+			if (nextArgument >= arguments.Length)
+				return false;
+
 			// First, verify that the next argument is a listener we know
 			if (_mapListeners.ContainsKey(arguments[nextArgument]))
 			{
-				// The child gets the same start index, so a child processor treats the matched
-				// argument as its own keyword.
-				bool result = _mapListeners[arguments[nextArgument]].OnCommand(arguments, startArgument);
+				// The child starts at the matched argument, its own keyword, so a child processor
+				// looks one argument further among its children.
+				bool result = _mapListeners[arguments[nextArgument]].OnCommand(arguments, nextArgument);
 				if (!result)
 				{
 					DevConsole.Error(arguments[nextArgument] + " failed.");
-					ShowHelp(arguments, startArgument);
+					ShowHelp(arguments, nextArgument);
 				}
 				return result;
 			}
@@ -105,11 +109,12 @@ namespace PlatformerStarter
 			}
 			else
 			{
-				// This compares the length of the first argument string, not the argument count.
-				if (arguments[0].Length > startArgument)
+				// No argument follows this processor's keyword, the one before startArgument: the
+				// help is its own.
+				if (startArgument > 0 && arguments.Length >= startArgument)
 				{
-					DevConsole.Log(arguments[startArgument] + ": " + GetDescription() + " USAGE: "
-						+ arguments[startArgument] + " " + GetUsage());
+					DevConsole.Log(arguments[startArgument - 1] + ": " + GetDescription() + " USAGE: "
+						+ GetUsage(arguments[startArgument - 1]));
 				}
 			}
 		}

@@ -167,6 +167,35 @@ namespace PlatformerStarter.Tests
             Assert.Equal("bind: Binds keys to console commands. USAGE: bind <key> <command>", Last);
         }
 
+        private class Leaf : ICommandListener
+        {
+            public string Heard;
+            public bool OnCommand(string[] arguments, int startArgument) { Heard = arguments[startArgument + 1]; return true; }
+            public string GetDescription() { return "Leaf."; }
+            public string GetUsage() { return "<word>"; }
+        }
+
+        [Fact]
+        public void NestedProcessorsRunTheirCommandsOrShowTheirHelp()
+        {
+            Leaf leaf = new Leaf();
+            CommandProcessor inner = new CommandProcessor("inner");
+            inner.AddCommandListener("leaf", leaf);
+            CommandProcessor outer = new CommandProcessor("outer");
+            outer.AddCommandListener("inner", inner);
+            CommandProcessor root = new CommandProcessor(null);
+            root.AddCommandListener("outer", outer);
+
+            Assert.True(root.OnCommand(new[] { "outer", "inner", "leaf", "hi" }));
+            Assert.Equal("hi", leaf.Heard);
+
+            // a processor's keyword alone: its failure and its help, no exception
+            Assert.False(root.OnCommand(new[] { "outer", "inner" }));
+            Assert.Equal("inner:  USAGE: inner <<word>>", Screen("history7"));
+            Assert.Equal("ERROR: outer failed.", Screen("history8"));
+            Assert.Equal("inner:  USAGE: inner <<word>>", Last);
+        }
+
         [Fact]
         public void ExecRunsAFileUpToItsFirstBlankLine()
         {
@@ -357,6 +386,7 @@ namespace PlatformerStarter.Tests
             dev.ShowMemory = true;
             dev.ShowSafeAreas = true;
             dev.WindowSize = new Vector2(700, 600);
+            Assert.Equal(new GarageGames.Torque.MathUtil.SizeF(700, 600), dev.GUI.Size);
             TorqueObject owner = new TorqueObject();
             owner.Components.AddComponent(dev);
             TorqueObjectDatabase.Instance.Register(owner);
