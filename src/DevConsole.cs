@@ -183,7 +183,7 @@ namespace PlatformerStarter
         {
             try
             {
-                StreamReader reader = new StreamReader( filename );
+                using StreamReader reader = new StreamReader( filename );
                 string line = reader.ReadLine();
 
                 // Reading stops at the first empty line or at end of file, so a blank line ends
@@ -454,8 +454,10 @@ namespace PlatformerStarter
         protected void OnBackspace()
         {
             // The cursor moves left first and then the character under it is removed, which
-            // deletes the character before the old cursor. At position 0 the cursor stays put and
-            // the first character is deleted.
+            // deletes the character before the old cursor. At position 0 there is none to delete.
+            if ( _incomingTextPosition == 0 )
+                return;
+
             OnArrow( Keys.Left );
 
             if ( _incomingText.Length > _incomingTextPosition )

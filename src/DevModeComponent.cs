@@ -48,7 +48,7 @@ namespace PlatformerStarter
         {
             _instance = this;
 
-            // Each construction adds another Framerate component to the game.
+            // Each construction adds a Framerate component to the game; unregistering removes it.
             framerate = new Framerate(Game.Instance);
             framerate.UpdateFrequency = 100;
             Game.Instance.Components.Add(framerate);
@@ -168,6 +168,7 @@ namespace PlatformerStarter
             set
             {
                 _devWindowSize = value;
+                _devWindow.Size = new SizeF(_devWindowSize.X, _devWindowSize.Y);
             }
             get
             {
@@ -321,18 +322,18 @@ namespace PlatformerStarter
                         }
 
                         // Low and high are sampled only when a block ends, not on every tick.
-                        // UsedMemory is read again each time, so these reads can differ from one
-                        // another.
-                        if (UsedMemory < _minUsedMem)
+                        // UsedMemory is read once, so the current value shown lies between them.
+                        long usedMemory = UsedMemory;
+                        if (usedMemory < _minUsedMem)
                         {
-                            _minUsedMem = UsedMemory;
+                            _minUsedMem = usedMemory;
                         }
-                        if (UsedMemory >= _maxUsedMem)
+                        if (usedMemory >= _maxUsedMem)
                         {
-                            _maxUsedMem = UsedMemory;
+                            _maxUsedMem = usedMemory;
                         }
 
-                        _showMemText.Text = "UsedMem: " + UsedMemory.ToString("F0") + "kb (" +
+                        _showMemText.Text = "UsedMem: " + usedMemory.ToString("F0") + "kb (" +
                                                 _minUsedMem.ToString("F0") + "kb, " +
                                                 _maxUsedMem.ToString("F0") + "kb)";
 
@@ -395,6 +396,8 @@ namespace PlatformerStarter
         protected override void _OnUnregister()
         {
             base._OnUnregister();
+            // The frame rate counter added at construction goes with the component.
+            Game.Instance.Components.Remove(framerate);
             // The window is marked for deletion only if it was registered, which happens once dev
             // mode has attached it.
             if (_devWindow.IsRegistered)

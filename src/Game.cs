@@ -201,8 +201,8 @@ namespace PlatformerStarter
         }
         public T2DSceneObject GetPlayerActor(int iPlayer, bool savedPlayer)
         {
-            // An empty SavedPlayers list, or a negative index, yields null.
-            if (SavedPlayers.Count == 0 || iPlayer < 0)
+            // An index outside SavedPlayers, for example any index of an empty list, yields null.
+            if (iPlayer >= SavedPlayers.Count || iPlayer < 0)
                 return null;
 
             if (savedPlayer)
@@ -224,7 +224,7 @@ namespace PlatformerStarter
         }
         public Inventory_Manager GetPlayerInventory(int iPlayer, bool savedPlayer)
         {
-            if (SavedPlayers.Count <= 0 || iPlayer < 0)
+            if (iPlayer >= SavedPlayers.Count || iPlayer < 0)
                 return null;
 
             // This reads the live or saved actor, depending on savedPlayer.
@@ -248,7 +248,7 @@ namespace PlatformerStarter
             //if we already have a saved player, replace it
             if (SavedPlayers.Count != 0)
             {
-                if(SavedPlayers[iPlayer] != null)
+                if(iPlayer < SavedPlayers.Count)
                     SavedPlayers[iPlayer] = player;
                 else
                     SavedPlayers.Add(player);
@@ -415,9 +415,9 @@ namespace PlatformerStarter
                     DevConsole.Update(true);
                     //Control the HUD/GUI Systems
                     GUIScreenMgr.Update();
-                    // ElapsedGameTime.Milliseconds is only the millisecond part of the TimeSpan,
-                    // from 0 to 999. At a fixed step this is about 16 per frame.
-                    totalTime += gameTime.ElapsedGameTime.Milliseconds;
+                    // The whole elapsed time in milliseconds, fractions included: about 16.67 per
+                    // frame at the fixed step.
+                    totalTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                 }
                 #endregion
             }
@@ -658,8 +658,8 @@ namespace PlatformerStarter
             {
                 Vector2 _newVec = new Vector2();
 
-                _newVec.X = _inputVec.X / (Game.Instance.thisPlatform.Screen.Width / 2f) * Game.Instance.thisPlatform.CameraScreenSize.X;
-                _newVec.Y = _inputVec.Y / (Game.Instance.thisPlatform.Screen.Height / 2f) * Game.Instance.thisPlatform.CameraScreenSize.Y;
+                _newVec.X = (Game.Instance.thisPlatform.Screen.Width / 2f) + (Game.Instance.thisPlatform.Screen.Width / Game.Instance.thisPlatform.CameraScreenSize.X * _inputVec.X);
+                _newVec.Y = (Game.Instance.thisPlatform.Screen.Height / 2f) + (Game.Instance.thisPlatform.Screen.Height / Game.Instance.thisPlatform.CameraScreenSize.Y * _inputVec.Y);
 
                 return _newVec;
             }

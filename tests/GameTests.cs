@@ -60,7 +60,7 @@ namespace PlatformerStarter.Tests
             Game.Instance.FadeAlpha = 200;
             float time = Game.Instance.Time;
             _game.Tick(3);
-            Assert.True(Game.Instance.Time - time >= 48);
+            Assert.Equal(50, Game.Instance.Time - time, 0); // three steps of 16.67 ms
             Assert.Equal(200, Game.Instance.FadeAlpha);
             Game.Instance.FadeAlpha = 0;
 
@@ -69,6 +69,15 @@ namespace PlatformerStarter.Tests
             _game.Tick(2);
             Assert.Equal(time, Game.Instance.Time);
             KeyInput.Press(_game, Keys.OemTilde);
+        }
+
+        [Fact]
+        public void AWorldPositionConvertsToItsScreenPosition()
+        {
+            Game.PlatformDetails platform = Game.Instance.thisPlatform;
+            Rectangle screen = platform.Screen;
+            Assert.Equal(new Vector2(screen.Width / 2f, screen.Height / 2f), platform.ConvertWorldToScreenCoords(Vector2.Zero));
+            Assert.Equal(new Vector2(screen.Width, screen.Height), platform.ConvertWorldToScreenCoords(platform.CameraScreenSize / 2));
         }
 
         // S9
