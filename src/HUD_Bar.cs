@@ -319,8 +319,9 @@ namespace PlatformerStarter
                 {
                     case _enumBarTypes.Health:
                         // Delta is MaxHealth per frame, rounded. 100 over 10 frames gives 10, and
-                        // 25 over 10 gives 2.5, which rounds to even, 2.
-                        _barCellsDelta = Convert.ToInt32(Math.Round((float)_pComp.MaxHealth / _barImage.AnimationFramesList.Count));
+                        // 25 over 10 gives 2.5, which rounds to even, 2. Under 5 gives 1, so health
+                        // 0 never divides 0 by 0.
+                        _barCellsDelta = Math.Max(1, Convert.ToInt32(Math.Round((float)_pComp.MaxHealth / _barImage.AnimationFramesList.Count)));
                         _barLastValue = _pComp.Health;
                         break;
                     case _enumBarTypes.Lives:
@@ -338,8 +339,9 @@ namespace PlatformerStarter
                         break;
                     case _enumBarTypes.Armor:
                         // The current armour is treated as the maximum. 50 armour over 10 frames
-                        // gives delta 5.
-                        _barCellsDelta = Convert.ToInt32(Math.Round((float)_pComp.Armor / _barImage.AnimationFramesList.Count));
+                        // gives delta 5. Under 5 (none, say) gives 1, so losing armour gained later
+                        // never divides 0 by 0.
+                        _barCellsDelta = Math.Max(1, Convert.ToInt32(Math.Round((float)_pComp.Armor / _barImage.AnimationFramesList.Count)));
                         _barLastValue = _pComp.Armor;
                         break;
                     case _enumBarTypes.Custom:

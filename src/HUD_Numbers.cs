@@ -253,8 +253,8 @@ namespace PlatformerStarter
                         _GUIHUDNumbersTextStyle.FontType = "data\\fonts\\BPNumbers";
                         break;
                 }
-                // This is an exact type-name test, so subclasses fall to the else branch. That
-                // branch needs the owner to be a T2DStaticSprite, or the cast gives null.
+                // This is an exact type-name test, so subclasses fall to the else branch, which
+                // reads them as the scene objects they are.
                 if (((TorqueComponent)this).Owner.GetType().Name == "T2DSceneObject")
                 {
                     _pos = new Vector2((((TorqueComponent)this).Owner as T2DSceneObject).Position.X, (((TorqueComponent)this).Owner as T2DSceneObject).Position.Y);
@@ -262,8 +262,8 @@ namespace PlatformerStarter
                 }
                 else
                 {
-                    T2DStaticSprite _tObject = new T2DStaticSprite();
-                    _tObject = (((TorqueComponent)this).Owner as T2DStaticSprite);
+                    T2DSceneObject _tObject = new T2DSceneObject();
+                    _tObject = (((TorqueComponent)this).Owner as T2DSceneObject);
                     _pos = new Vector2(_tObject.Position.X, _tObject.Position.Y);
                     _size = new Vector2(_tObject.Size.X, _tObject.Size.Y);
                 }
@@ -279,8 +279,8 @@ namespace PlatformerStarter
             }
         }
         /// <summary>
-        /// Copies settings and IsCreated. The GUI controls are built by the copy's own
-        /// registration.
+        /// Copies settings and IsCreated. The copy's registration clears IsCreated and builds its
+        /// own GUI controls.
         /// </summary>
         public override void CopyTo(TorqueComponent obj)
         {
@@ -297,6 +297,8 @@ namespace PlatformerStarter
             if (!base._OnRegister(owner))
                 return false;
             _elapsed = 0;
+            // A copy of a created component, or one registered again, builds its own GUI here.
+            IsCreated = false;
             ProcessList.Instance.AddTickCallback(Owner, this);
             CreateHUDNumbersGUI();
             Game.Instance._hudIsAlive = true;

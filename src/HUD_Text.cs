@@ -189,8 +189,8 @@ namespace PlatformerStarter
                         _GUIHUDTextTextStyle.FontType = "data\\fonts\\counter";
                         break;
                 }
-                // This is an exact type-name test. Any other owner type must be a T2DStaticSprite,
-                // or the cast gives null.
+                // This is an exact type-name test. Any other owner type is read as the scene
+                // object it is.
                 if (((TorqueComponent)this).Owner.GetType().Name == "T2DSceneObject")
                 {
                     _pos = new Vector2((((TorqueComponent)this).Owner as T2DSceneObject).Position.X, (((TorqueComponent)this).Owner as T2DSceneObject).Position.Y);
@@ -198,8 +198,8 @@ namespace PlatformerStarter
                 }
                 else
                 {
-                    T2DStaticSprite _tObject = new T2DStaticSprite();
-                    _tObject = (((TorqueComponent)this).Owner as T2DStaticSprite);
+                    T2DSceneObject _tObject = new T2DSceneObject();
+                    _tObject = (((TorqueComponent)this).Owner as T2DSceneObject);
                     _pos = new Vector2(_tObject.Position.X, _tObject.Position.Y);
                     _size = new Vector2(_tObject.Size.X, _tObject.Size.Y);
                 }
@@ -215,7 +215,8 @@ namespace PlatformerStarter
             }
         }
         /// <summary>
-        /// Copies settings and IsCreated. The copy's registration builds its own controls.
+        /// Copies settings and IsCreated. The copy's registration clears IsCreated and builds its
+        /// own controls.
         /// </summary>
         public override void CopyTo(TorqueComponent obj)
         {
@@ -231,6 +232,8 @@ namespace PlatformerStarter
             if (!base._OnRegister(owner))
                 return false;
             _elapsed = 0;
+            // A copy of a created component, or one registered again, builds its own GUI here.
+            IsCreated = false;
             ProcessList.Instance.AddTickCallback(Owner, this);
             CreateHUDTextGUI();
             Game.Instance._hudIsAlive = true;

@@ -529,7 +529,7 @@ namespace PlatformerStarter
             CurrentTime = StartTime;
 
 
-            // Matches the exact type name only; any other owner is treated as a T2DStaticSprite.
+            // Matches the exact type name only; any other owner is read as the scene object it is.
             if (Owner.GetType().Name == "T2DSceneObject")
             {
                 T2DSceneObject owner = (T2DSceneObject)Owner;
@@ -539,8 +539,8 @@ namespace PlatformerStarter
             }
             else
             {
-                T2DStaticSprite owner = new T2DStaticSprite();
-                owner = Owner as T2DStaticSprite;
+                T2DSceneObject owner = new T2DSceneObject();
+                owner = Owner as T2DSceneObject;
 
                 _pos = new Vector2(owner.Position.X, owner.Position.Y);
                 _size = new Vector2(owner.Size.X, owner.Size.Y);

@@ -156,7 +156,16 @@ namespace PlatformerStarter.Tests
             Assert.Equal(3, health.CurrentFrame);  // 10 frames - 70 / 10 per frame
             Assert.Equal(4, lives.CurrentFrame);   // 10 lives / 2 per frame - 1
             Assert.Equal(0, armor.CurrentFrame);
-            Host.Remove(health, lives, armor);
+
+            // built with no armour: a gain fills the bar, losing it again empties it
+            T2DAnimatedSprite bare = PlaceBar(Bar._enumBarTypes.Armor, Bar._enumBarCellsDirection.MinToMax, null);
+            mel.Armor = 10;
+            _game.Tick(8);
+            Assert.Equal(9, bare.CurrentFrame);
+            mel.Armor = 0;
+            _game.Tick(8);
+            Assert.Equal(0, bare.CurrentFrame);
+            Host.Remove(health, lives, armor, bare);
         }
 
         [Fact]
@@ -193,10 +202,14 @@ namespace PlatformerStarter.Tests
             HUD_Numbers gems = new HUD_Numbers();
             gems.Property = HUD_Numbers._enumNumbersTypes.Custom;
             gems.CustomProperty = "gems";
+            HUD_Numbers armour = new HUD_Numbers();
+            armour.Property = HUD_Numbers._enumNumbersTypes.Armor;
             T2DSceneObject a = _game.Place<T2DSceneObject>("hud", new Vector2(10, 5), lives);
             T2DSceneObject b = _game.Place<T2DSceneObject>("hud", new Vector2(10, 9), money);
             T2DSceneObject c = _game.Place<T2DSceneObject>("hud", new Vector2(10, 13), gems);
+            T2DAnimatedSprite d = _game.Place<T2DAnimatedSprite>("hud", new Vector2(10, 17), armour);
             _game.Tick(8);
+            Assert.Equal("0", Host.Text(armour.GUI));
             Assert.Same(GUICanvas.Instance, lives.GUI.Folder);
             Assert.Equal("3", Host.Text(lives.GUI));
             Assert.Equal("4", Host.Text(money.GUI));
@@ -208,7 +221,9 @@ namespace PlatformerStarter.Tests
             _game.Tick(8);
             Assert.Equal("2", Host.Text(lives.GUI));
             Assert.Equal("5", Host.Text(money.GUI));
-            Host.Remove(a, b, c);
+            HUD_Numbers copy = CopyWithoutPlayer(a).Components.FindComponent<HUD_Numbers>();
+            Assert.Null(copy.GUI);  // not built: no player when it registered
+            Host.Remove(a, b, c, d, copy.Owner);
         }
 
         [Fact]
@@ -229,7 +244,23 @@ namespace PlatformerStarter.Tests
             foreach (GUIText text in title.GUI)
                 Assert.Equal("arial16", ((GUITextStyle)text.Style).FontType);
             Assert.Null(early.GUI);  // registered before the player: never built
-            Host.Remove(a, b);
+            HUD_Text animated = new HUD_Text();
+            T2DAnimatedSprite c = _game.Place<T2DAnimatedSprite>("hud", Vector2.Zero, animated);
+            Assert.NotNull(animated.GUI);
+            HUD_Text copy = CopyWithoutPlayer(b).Components.FindComponent<HUD_Text>();
+            Assert.Null(copy.GUI);
+            Host.Remove(a, b, c, copy.Owner);
+        }
+
+        /// <summary>Registers a copy of a built HUD piece while there is no player; then the player comes back.</summary>
+        private TorqueObject CopyWithoutPlayer(TorqueObject built)
+        {
+            Host.Remove();
+            TorqueObject copy = built.Clone();
+            TorqueObjectDatabase.Instance.Register(copy);
+            Host.PlacePlayer(_game);
+            _game.Tick(8);
+            return copy;
         }
 
         private Timer PlaceTimer(float start, Timer._enumCounterDirection behavior, bool carries)
@@ -308,7 +339,7 @@ namespace PlatformerStarter.Tests
             Game.Instance.SaveForLevelTransition();
             TorqueObjectDatabase.Instance.Unregister(a);
             Timer next = PlaceTimer(0, Timer._enumCounterDirection.Up, true);
-            T2DSceneObject b = _game.Place<T2DSceneObject>("hud", Vector2.Zero, next);
+            T2DAnimatedSprite b = _game.Place<T2DAnimatedSprite>("hud", Vector2.Zero, next);
             Assert.Equal("00:59", Host.Text(next.GUI));
             Host.Remove(b);
         }
