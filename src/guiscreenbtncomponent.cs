@@ -172,8 +172,8 @@ namespace PlatformerStarter
             if (!base._OnRegister(owner))
                 return false;
 
-            // The owner needs to be a T2DSceneObject
-            if (!(Owner is T2DSceneObject))
+            // The owner needs to be a T2DStaticSprite, whose material the button swaps
+            if (!(Owner is T2DStaticSprite))
                 return false;
 
             // Declare our process list interest
@@ -185,8 +185,8 @@ namespace PlatformerStarter
 
             ProcessList.Instance.AddTickCallback(Owner, this);
 
-            // Becomes null if the owner is a scene object but not a T2DStaticSprite; later
-            // material and position reads depend on it.
+            // The owner was checked above to be a T2DStaticSprite; later material and position
+            // reads depend on it.
             _sceneObject = owner as T2DStaticSprite;
 
             // Setup the render materials

@@ -134,7 +134,10 @@ namespace PlatformerStarter.Tests
                 buttons[i].Position = new Vector2(0, 10 * i - 10);
                 buttons[i].Components.AddComponent(button);
             }
+            T2DAnimatedSprite animated = new T2DAnimatedSprite();  // no material to swap: not a button
+            animated.Components.AddComponent(new GUIScreenBtnComponent());
             TorqueObjectDatabase.Instance.Register(buttons[1]);
+            TorqueObjectDatabase.Instance.Register(animated);
             TorqueObjectDatabase.Instance.Register(buttons[2]);
             TorqueObjectDatabase.Instance.Register(buttons[0]);
             _game.Tick();
