@@ -212,8 +212,8 @@ namespace PlatformerStarter
                 }
             }
 
-            // Return to original states after attacks
-            else if ((_aiMeleeDistance < distance) || (_aiShootDistance < distance))
+            // Return to original states after attacks, once the player is beyond both ranges
+            else if ((_aiMeleeDistance < distance) && (_aiShootDistance < distance))
             {
                 if (CurrentDirection == _enumAIDirection.Left) // to left
                 {
@@ -311,6 +311,7 @@ namespace PlatformerStarter
                 case _aiStatesList.Patrol:
                     {
                         _aiController.CurrentState = _enumAIDirection.Left == CurrentDirection ? FSM.Instance.GetState(_aiController, "patrolleft") : FSM.Instance.GetState(_aiController, "patrolright"); // start patrolling in the current direction
+                        _owner.FlipX = _enumAIDirection.Left == CurrentDirection;
                     } break;
             }
 

@@ -49,10 +49,9 @@ namespace PlatformerStarter
                 return;
             foreach (Actor_WorldComponent mover in Movers)
             {
-                // Stops at the first mover without the grab ability, so later movers are skipped
-                // as well.
+                // Movers without the grab ability are skipped.
                 if (!mover.AbilityGrab)
-                    break;
+                    continue;
                 if (!mover.Actor.IsRegistered)
                     continue;
                 // Uses non-short-circuit & with _grab == true: grabs when touching something,

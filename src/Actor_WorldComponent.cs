@@ -913,11 +913,11 @@ namespace PlatformerStarter
                     {
                         if (getImage.CollisionPoly[curVertex].Y < initYValue)
                         {
-                            // Crouching pulls every vertex above the lowest point toward it by
-                            // CrouchCollisionPercent.Y of the gap; the lowest point (largest Y)
-                            // stays fixed so the feet keep contact. Example: top at -10, bottom at
-                            // 10, percent 0.2 gives -10 + 20 * 0.2 = -6.
-                            float newY = getImage.CollisionPoly[curVertex].Y + (initYValue - getImage.CollisionPoly[curVertex].Y) * _crouchCollisionPercent.Y;
+                            // Crouching pulls every vertex above the lowest point toward it until
+                            // CrouchCollisionPercent.Y of the gap remains; the lowest point (largest
+                            // Y) stays fixed so the feet keep contact. Example: top at -10, bottom at
+                            // 10, percent 0.2 gives -10 + 20 * 0.8 = 6.
+                            float newY = getImage.CollisionPoly[curVertex].Y + (initYValue - getImage.CollisionPoly[curVertex].Y) * (1 - _crouchCollisionPercent.Y);
                             getImage.CollisionPoly[curVertex].Y = newY;                            
                         } 
                     }
@@ -2128,13 +2128,12 @@ namespace PlatformerStarter
 
             _soundBank = "data\\sounds\\general";
 
-            // ActorSounds[0] must exist, which _OnRegister guarantees. The landing sound is tied
-            // to the idle animation, and it shares that slot with IdleSound.
+            // ActorSounds[0] must exist, which _OnRegister guarantees.
             SetAnimSound(_idleAnim, ActorSounds[0].IdleSound);
             SetAnimSound(_damageAnim, ActorSounds[0].DamagedSound);
             SetAnimSound(_dieAnim, ActorSounds[0].DyingSound);
             SetAnimSound(_fallAnim, ActorSounds[0].FallingSound);
-            SetAnimSound(_idleAnim, ActorSounds[0].LandingSound);
+            SetAnimSound(_landAnim, ActorSounds[0].LandingSound);
 
             SetStepAnimSound(_runStepAnimations);
 

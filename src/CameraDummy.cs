@@ -139,10 +139,6 @@ public class CameraDummy : TorqueComponent, ITickObject
         {
            posX -= lerpRate * (posX - (mel.Position.X + (melPhysics.VelocityX * velMultX)));
            posY -= lerpRate * (posY - (mel.Position.Y + (melPhysics.VelocityY * velMultY)));
-           // In Position mode these lines overwrite the eased result, so the dummy ends each tick
-           // exactly on Mel.
-           posX = mel.Position.X;
-           posY = mel.Position.Y;
         }
 
         SceneObject.Position = new Vector2(posX, posY);
@@ -156,6 +152,13 @@ public class CameraDummy : TorqueComponent, ITickObject
     public override void CopyTo(TorqueComponent obj)
     {
         base.CopyTo(obj);
+
+        CameraDummy obj2 = (CameraDummy)obj;
+        obj2.LerpType = LerpType;
+        obj2.CameraFollowStrength = CameraFollowStrength;
+        obj2.VelocityMultiplierX = VelocityMultiplierX;
+        obj2.VelocityMultiplierY = VelocityMultiplierY;
+        obj2.MountForce = MountForce;
     }
 
     protected override bool _OnRegister(TorqueObject owner)

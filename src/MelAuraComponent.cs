@@ -351,6 +351,10 @@ namespace PlatformerStarter
         public override void CopyTo(TorqueComponent obj)
         {
             base.CopyTo(obj);
+
+            MelAuraComponent obj2 = (MelAuraComponent)obj;
+            obj2.currentAura = currentAura;
+            obj2.AuraDownPerTick = AuraDownPerTick;
         }
 
         /// <summary>

@@ -201,7 +201,7 @@ namespace PlatformerStarter.Tests
         {
             Floor(0, 20, 200, 4);
             T2DAnimationData crouch = Anim(0.5f, true), crouchWalk = Anim(0.5f, true);
-            Actor_PlayerComponent pc = new Actor_PlayerComponent { CrouchAnim = crouch, CrouchWalkAnim = crouchWalk, MaxCrouchWalkSpeed = 20, CrouchCollisionPercent = new Vector2(0, 0.5f) };
+            Actor_PlayerComponent pc = new Actor_PlayerComponent { CrouchAnim = crouch, CrouchWalkAnim = crouchWalk, MaxCrouchWalkSpeed = 20, CrouchCollisionPercent = new Vector2(0, 0.25f) };
             T2DAnimatedSprite hero = Sprite("hero", 0, 14, pc);
             hero.Collision.InstallImage(new T2DPolyImage { CollisionPoly = new[] { new Vector2(-2, -4), new Vector2(2, -4), new Vector2(2, 4), new Vector2(-2, 4) } });
             TorqueObjectDatabase.Instance.Register(hero);
@@ -213,7 +213,7 @@ namespace PlatformerStarter.Tests
 
             pc.AbilityCrouch = true;
             Assert.True(Drive(Keys(0, 0, 1), () => State(pc) == "crouch" && hero.AnimationData == crouch));
-            Assert.Equal(0, top());
+            Assert.Equal(2, top());
             Assert.Equal(4, ((T2DPolyImage)hero.Collision.Images[0]).CollisionPoly[2].Y);
             Assert.True(Drive(Keys(1, 0, 1), () => hero.Position.X > 3));
             Assert.Equal("crouchWalk", State(pc));
@@ -283,6 +283,7 @@ namespace PlatformerStarter.Tests
         {
             Floor(0, 20, 200, 4);
             TorqueObjectType crates = TorqueObjectDatabase.Instance.GetObjectType("crate");
+            Actor("bystander", -50, 14, new Actor_PlayerComponent());
             Actor_PlayerComponent pc = new Actor_PlayerComponent { GrabTypes = crates, GrabLinkPoint = "hand" };
             T2DAnimatedSprite hero = Sprite("hero", 0, 14, pc);
             hero.LinkPoints.AddLinkPoint("hand", new Vector2(0, -1), 0);
@@ -496,6 +497,14 @@ namespace PlatformerStarter.Tests
 
             hero.Position = new Vector2(enemy.Position.X - 7, 14);
             Assert.True(TickUntil(() => ai.AnimationManager.CurrentState.StateName == "melee" && Player(hero).Health < 100));
+
+            ai.ShootAttackDistance = 0;
+            DevConsole.IsGodMode = true;
+            hero.Position = new Vector2(enemy.Position.X + 7, 14);
+            Assert.False(TickUntil(() => ai.AnimationManager.CurrentState.StateName == "melee" && ((ActorAIController)ai.Controller).CurrentState.StateName != "attackmelee", 60));
+
+            T2DAnimatedSprite left = Actor("left", -100, 14, new Actor_AIWalk { InitialAIState = Actor_AIWalk._aiStatesList.Patrol, InitialDirection = Actor_AIComponent._enumAIDirection.Left });
+            Assert.True(left.FlipX);
         }
 
         [Fact]
@@ -505,9 +514,11 @@ namespace PlatformerStarter.Tests
             foreach (string aura in new[] { "Fire", "Ice", "Acid" })
                 foreach (string part in new[] { "AuraTemplate", "AuraFore", "Particle" })
                     TorqueObjectDatabase.Instance.Register(new T2DSceneObject { Name = aura + part, IsTemplate = true });
-            MelAuraComponent auras = new MelAuraComponent { AuraDownPerTick = 1, StartLevelWithTickDown = false };
-            Actor_PlayerComponent pc = new Actor_PlayerComponent();
-            T2DAnimatedSprite mel = Actor("mel", 0, 14, pc, auras);
+            T2DAnimatedSprite mel = (T2DAnimatedSprite)Sprite("template", 0, 14, new Actor_PlayerComponent(), new MelAuraComponent { AuraDownPerTick = 1, StartLevelWithTickDown = false }).Clone();
+            mel.Name = "mel";
+            TorqueObjectDatabase.Instance.Register(mel);
+            MelAuraComponent auras = mel.Components.FindComponent<MelAuraComponent>();
+            Actor_PlayerComponent pc = Player(mel);
             Assert.False(TickUntil(() => pc.Health < 100, 10));
 
             Assert.True(Drive(Keys(0, 0, 1), () => auras.currentAura == MelAuraComponent.Aura.Fire, 5));
@@ -520,7 +531,8 @@ namespace PlatformerStarter.Tests
             Assert.Null(mel.GetMountedObject("AcidLinkFore"));
 
             auras.ToggleTickDown();
-            Assert.True(TickUntil(() => pc.Health < 95, 10));
+            Assert.True(TickUntil(() => pc.Health < 100, 5));
+            Assert.Equal(99, pc.Health);
             auras.AuraDownPerTick = 100;
             Assert.True(TickUntil(() => !pc.Alive, 5));
         }
