@@ -139,6 +139,10 @@ public class CameraDummy : TorqueComponent, ITickObject
         {
            posX -= lerpRate * (posX - (mel.Position.X + (melPhysics.VelocityX * velMultX)));
            posY -= lerpRate * (posY - (mel.Position.Y + (melPhysics.VelocityY * velMultY)));
+           // In Position mode these lines overwrite the eased result, so the dummy ends each tick
+           // exactly on Mel.
+           posX = mel.Position.X;
+           posY = mel.Position.Y;
         }
 
         SceneObject.Position = new Vector2(posX, posY);
