@@ -157,12 +157,12 @@ public class CameraDummy : TorqueComponent, ITickObject
     {
         base.CopyTo(obj);
 
-        CameraDummy obj2 = (CameraDummy)obj;
-        obj2.LerpType = LerpType;
-        obj2.CameraFollowStrength = CameraFollowStrength;
-        obj2.VelocityMultiplierX = VelocityMultiplierX;
-        obj2.VelocityMultiplierY = VelocityMultiplierY;
-        obj2.MountForce = MountForce;
+        CameraDummy component = obj as CameraDummy;
+        component.LerpType = LerpType;
+        component.CameraFollowStrength = CameraFollowStrength;
+        component.VelocityMultiplierX = VelocityMultiplierX;
+        component.VelocityMultiplierY = VelocityMultiplierY;
+        component.MountForce = MountForce;
     }
 
     protected override bool _OnRegister(TorqueObject owner)

@@ -352,9 +352,9 @@ namespace PlatformerStarter
         {
             base.CopyTo(obj);
 
-            MelAuraComponent obj2 = (MelAuraComponent)obj;
-            obj2.currentAura = currentAura;
-            obj2.AuraDownPerTick = AuraDownPerTick;
+            MelAuraComponent component = obj as MelAuraComponent;
+            component.currentAura = currentAura;
+            component.AuraDownPerTick = AuraDownPerTick;
         }
 
         /// <summary>
