@@ -104,9 +104,10 @@ namespace PlatformerStarter
         /// </summary>
         public void ClearAllListeners()
         {
-            // Takes effect at once, unlike UnregisterListener. Pending removals are left queued
-            // and become harmless no-ops.
+            // Takes effect at once, unlike UnregisterListener. Pending removals are dropped too, so
+            // a listener registered again before the next tick stays.
             _listEventListeners.Clear();
+            _removeEventListeners.Clear();
         }
 
         /// <summary>
@@ -162,12 +163,13 @@ namespace PlatformerStarter
                 eventsQueue.Enqueue(eventName);
             }
 
-            // distribute the complete list of event names to each registered listener
-            foreach (IEvent_ListenerComponent component in _listEventListeners)
+            // distribute the complete list of event names to each registered listener; by index,
+            // as a listener may register listeners or clear them all while it responds
+            for (int i = 0; i < _listEventListeners.Count; i++)
             {
                 // Every listener receives the same queue object. If a listener dequeues from it,
                 // later listeners in the list see fewer events.
-                component.RespondToEvents(eventsQueue);
+                _listEventListeners[i].RespondToEvents(eventsQueue);
             }
         }
     }

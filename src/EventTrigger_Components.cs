@@ -97,10 +97,13 @@ namespace PlatformerStarter
             //Get the SceneObject
             SceneObject = owner as T2DSceneObject;
 
-            // Only an error is logged here. The next statement still dereferences Collision.
+            // Without a collision component the error is logged and the trigger is not set up.
             if (SceneObject.Collision == null)
+            {
                 DevConsole.Error("TriggerComponent requires a T2DCollisionComponent. Please add these components to your trigger.\n\n" +
                     "Trigger position: " + SceneObject.Position);
+                return false;
+            }
 
             //Setup Collision Poly
             if (SceneObject.Collision.Images.Count == 0)
@@ -417,6 +420,7 @@ namespace PlatformerStarter
     {
         protected float _eventDelay;
         private float _ticker = 0;
+        private bool _started = false;
 
         protected bool _wait;
         
@@ -454,11 +458,9 @@ namespace PlatformerStarter
         {
             T2DSceneObject sceneObject = (self as Trigger_EventTimer).Owner as T2DSceneObject;
 
-            // This finds the first Trigger_EventTimer on the owner, which may not be self when the
-            // owner holds more than one.
             if (sceneObject != null)
             {
-                Trigger_EventTimer et = sceneObject.Components.FindComponent<Trigger_EventTimer>();
+                Trigger_EventTimer et = self as Trigger_EventTimer;
                 if (et != null)
                     et.StartTimer();
             }
@@ -468,8 +470,10 @@ namespace PlatformerStarter
         //Start the timer by adding this component to the process list.
         public void StartTimer()
         {
-            // Each call adds another tick callback. Repeated triggers may make the timer tick
-            // faster.
+            // Only the first call adds the tick callback, so repeated triggers leave the pace alone.
+            if (_started)
+                return;
+            _started = true;
             ProcessList.Instance.AddTickCallback(Owner, this);
         }
 

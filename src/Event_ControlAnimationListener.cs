@@ -40,9 +40,14 @@ namespace PlatformerStarter
 		{
 			base.CopyTo(obj);
 			Event_ControlAnimationListener copy = (Event_ControlAnimationListener) obj;
-			// The list is shared by reference, so the copy and this component hold the same
-			// ControlUnit instances.
-			copy.ControlUnits = ControlUnits;
+			// Each unit is copied, as Init binds a unit to the sprite of the owner it registers with.
+			copy.ControlUnits = new List<ControlUnit>();
+			foreach (ControlUnit unit in ControlUnits)
+			{
+				ControlUnit unitCopy = new ControlUnit();
+				unit.CopyTo(unitCopy);
+				copy.ControlUnits.Add(unitCopy);
+			}
 		}
 
 		/// <summary>
@@ -165,6 +170,8 @@ namespace PlatformerStarter
 				Game.Instance.EventManager.RegisterListener(this);
 				ProcessList.Instance.AddTickCallback(owner, this);
 				OnTriggered = ControlAnimationEvent;
+				if (_sprite == null)
+					return;
 				// The sprite's own order is the forward list and its reverse is built once here,
 				// so Forward and Reverse only swap a list in.
 				forwardFrames = _sprite.AnimationData.AnimationFramesList;

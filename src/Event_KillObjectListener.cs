@@ -30,8 +30,7 @@ namespace PlatformerStarter {
         public static EventResponseDelegate Kill { get { return OnKill; } }
 
         public static void OnKill(IEvent_ListenerComponent self) {
-            T2DSceneObject units = (self as Event_KillObjectListener).Owner as T2DSceneObject;
-            T2DSceneObject obj = units.Components.FindComponent<Event_KillObjectListener>()._killObject;
+            T2DSceneObject obj = (self as Event_KillObjectListener)._killObject;
             
             if (obj != null) {
                 // Actors go through their own Kill so their death handling runs. Plain objects are

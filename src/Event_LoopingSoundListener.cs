@@ -38,9 +38,10 @@ namespace PlatformerStarter {
         public static EventResponseDelegate LoopSound { get { return OnLoopSound; } }
 
         public static void OnLoopSound(IEvent_ListenerComponent self) {
-            T2DSceneObject obj = (self as Event_LoopingSoundListener).Owner as T2DSceneObject;
-            string snd = obj.Components.FindComponent<Event_LoopingSoundListener>()._sound[0];
-            if (snd != "") { obj.Components.FindComponent<Event_LoopingSoundListener>()._playSound(snd, true); }
+            Event_LoopingSoundListener us = self as Event_LoopingSoundListener;
+            if (us._sound.Count == 0) { return; }
+            string snd = us._sound[0];
+            if (snd != "") { us._playSound(snd, true); }
         }
         #endregion
 
@@ -76,9 +77,6 @@ namespace PlatformerStarter {
         #region Internal Funcs
         protected virtual void _playSound(string sound, bool loop) {
             if (sound == "") { return; }
-
-            // Opens the developer console log on every play.
-            DevConsole.Instance.ShowLog();
 
             if (loop) {
                 if (_cueSound != null) { // Stop the last sound

@@ -31,11 +31,10 @@ namespace PlatformerStarter {
         public static EventResponseDelegate PlayMusic { get { return OnMusicSound; } }
 
         public static void OnMusicSound(IEvent_ListenerComponent self) {
-            // A non-scene-object owner is skipped. An empty MusicToPlay list still throws on index
-            // 0.
+            // A non-scene-object owner and an empty MusicToPlay list are skipped.
             T2DSceneObject obj = (self as Event_MusicListener).Owner as T2DSceneObject;
-            if (obj == null) { return; }
-            string snd = obj.Components.FindComponent<Event_MusicListener>()._playMusic[0];
+            if (obj == null || (self as Event_MusicListener)._playMusic.Count == 0) { return; }
+            string snd = (self as Event_MusicListener)._playMusic[0];
             // An empty name leaves the current music unchanged.
             if (snd != "") { Game.Instance.ChangeMusic(snd); }
         }

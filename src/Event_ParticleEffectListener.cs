@@ -60,9 +60,7 @@ namespace PlatformerStarter
 			if (Attachment == null)
 				return;
 
-			// The modifier is read from the first listener of this type on the owner, not
-			// necessarily from the triggered instance.
-			_enumFX ModifierType = Attachment.Components.FindComponent<Event_ParticleEffectListener>().ParticleEffectModifier;
+			_enumFX ModifierType = (self as Event_ParticleEffectListener).ParticleEffectModifier;
 
 			T2DParticleEffect pItem = Attachment as T2DParticleEffect;
 

@@ -29,14 +29,13 @@ namespace PlatformerStarter {
         public static EventResponseDelegate PlaySound { get { return OnPlaySound; } }
 
         /// <summary>
-        /// Only the first entry of SoundToPlay is used, so an empty list throws here. The component
-        /// is found again on the owner instead of casting self, which picks the first
-        /// Event_SoundListener on that object.
+        /// Only the first entry of SoundToPlay is used; an empty list plays nothing.
         /// </summary>
         public static void OnPlaySound(IEvent_ListenerComponent self) {
-            T2DSceneObject obj = (self as Event_SoundListener).Owner as T2DSceneObject;
-            string snd = obj.Components.FindComponent<Event_SoundListener>()._sound[0];
-            if (snd != "") { obj.Components.FindComponent<Event_SoundListener>()._playSound(snd); }
+            Event_SoundListener us = self as Event_SoundListener;
+            if (us._sound.Count == 0) { return; }
+            string snd = us._sound[0];
+            if (snd != "") { us._playSound(snd); }
         }
         #endregion
 

@@ -24,6 +24,7 @@ namespace PlatformerStarter {
         protected T2DSceneObject   _spawnObject = null;
         protected Vector2          _spawnDirection;
         protected float            _spawnForce;
+        protected bool             _bSpawn = false;
         #endregion
 
         /// <summary>
@@ -50,14 +51,14 @@ namespace PlatformerStarter {
         public static void OnSpawnSceneObject(IEvent_ListenerComponent self) {
             T2DSceneObject obj = (self as Event_SpawnObjectListener).Owner as T2DSceneObject;
             if (obj == null) { return; }
-            obj.Components.FindComponent<Event_SpawnObjectListener>().StartSpawnObject();
+            (self as Event_SpawnObjectListener).StartSpawnObject();
         }
         #endregion
 
         public void StartSpawnObject() {
-            // Adding the tick callback more than once before it runs may spawn only once, since
-            // ProcessTick removes the owner.
-            ProcessList.Instance.AddTickCallback(Owner, this);
+            // Only marks the spawn for the next ProcessTick, so several starts before it runs
+            // spawn once.
+            _bSpawn = true;
         }
 
         public void SpawnObject() {
@@ -101,6 +102,8 @@ namespace PlatformerStarter {
         #region Internal Funcs
         protected override bool _OnRegister(TorqueObject owner) {
             _sceneObject = owner as T2DSceneObject;
+            // Ticks for the life of the component; ProcessTick spawns only when started.
+            ProcessList.Instance.AddTickCallback(Owner, this);
             OnTriggered = SpawnSceneObject;
             return base._OnRegister(owner);
         }
@@ -109,9 +112,10 @@ namespace PlatformerStarter {
         public void InterpolateTick(float k) { }
 
         public void ProcessTick(Move move, float dt) {
+            // The flag is cleared first, so this fires once per trigger.
+            if (!_bSpawn) { return; }
+            _bSpawn = false;
             SpawnObject();
-            // Removes the whole owner from the process list, so this fires once per trigger.
-            ProcessList.Instance.RemoveObject(Owner);   // We're done, remove from process list
         }
         #endregion
     }

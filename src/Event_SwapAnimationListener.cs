@@ -28,7 +28,13 @@ namespace PlatformerStarter {
             base.CopyTo(obj);
             Event_SwapAnimationListener copy = obj as Event_SwapAnimationListener;
             copy.SwapOnce = this.SwapOnce;
-            copy.AnimationUnits = this.AnimationUnits;
+            // Each unit is copied, as Init binds a unit to the sprite of the owner it registers with.
+            copy.AnimationUnits = new List<AnimationUnit>();
+            foreach (AnimationUnit unit in this.AnimationUnits) {
+                AnimationUnit unitCopy = new AnimationUnit();
+                unit.CopyTo(unitCopy);
+                copy.AnimationUnits.Add(unitCopy);
+            }
         }
 
         protected override bool _OnRegister(TorqueObject owner) {
@@ -89,7 +95,7 @@ namespace PlatformerStarter {
                 Game.Instance.EventManager.RegisterListener(this);
                 OnTriggered = SwapAnimationEvent;
                 // The default is the animation at Init time, and the alternate swap returns to it.
-                _animationDefault = (owner as T2DAnimatedSprite).AnimationData;
+                if (owner is T2DAnimatedSprite) { _animationDefault = (owner as T2DAnimatedSprite).AnimationData; }
                 _sprite = owner as T2DAnimatedSprite;
                 _bswaponce = bswaponce;
                 _parentAnimationUnits = animunits;

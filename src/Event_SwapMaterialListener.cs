@@ -29,9 +29,13 @@ namespace PlatformerStarter {
             base.CopyTo(obj);
             Event_SwapMaterialListener copy = obj as Event_SwapMaterialListener;
             copy.SwapOnce = this.SwapOnce;
-            // Shares the same unit list instance, so clones and the original hold and initialise
-            // the same units.
-            copy.MaterialUnits = this.MaterialUnits;
+            // Each unit is copied, as Init binds a unit to the sprite of the owner it registers with.
+            copy.MaterialUnits = new List<MaterialUnit>();
+            foreach (MaterialUnit unit in this.MaterialUnits) {
+                MaterialUnit unitCopy = new MaterialUnit();
+                unit.CopyTo(unitCopy);
+                copy.MaterialUnits.Add(unitCopy);
+            }
         }
 
         protected override bool _OnRegister(TorqueObject owner) {
@@ -71,13 +75,12 @@ namespace PlatformerStarter {
             public static void OnSwapMaterial(IEvent_ListenerComponent self) {
                 MaterialUnit us = self as MaterialUnit;
                 T2DStaticSprite sprite = us._sprite;
-                // This reads sprite before the null check below, so a non-static-sprite owner
-                // throws here.
-                RenderMaterial mOriginal = sprite.Material;
                 RenderMaterial mDefault = us._materialDefault;
                 RenderMaterial mswap = us._materialToSwap;
 
+                // A non-static-sprite owner leaves sprite null, and the unit does nothing.
                 if (sprite == null || mswap == null) { return; }
+                RenderMaterial mOriginal = sprite.Material;
                 if (us._bswaponce) {
                     sprite.Material = mswap;
                     // After one swap every unit in the group stops listening, so the material
@@ -104,7 +107,7 @@ namespace PlatformerStarter {
                 _parentMaterialUnits = matunits;
                 // The default is captured at Init time, so toggling back restores the material the
                 // sprite had on registration.
-                _materialDefault = (owner as T2DStaticSprite).Material;
+                if (_sprite != null) { _materialDefault = _sprite.Material; }
 
             }
             #endregion

@@ -131,6 +131,16 @@ namespace PlatformerStarter.Tests
             _game.Tick();
             Assert.Equal(1, calls);
             Assert.False(Events.HasListener(self));
+
+            // a listener registering another while the batch is handed out: the ones after it still get it
+            Event_ListenerComponent adder = new Event_ListenerComponent();
+            adder.Events.Add("more");
+            adder.OnTriggered = l => Listen("more");
+            Place<T2DSceneObject>(null, Vector2.Zero, adder);
+            List<string> after = Listen("more");
+            Events.PostEvent("more");
+            _game.Tick();
+            Assert.Equal(new[] { "+" }, after);
         }
 
         // ---- E2-E4
@@ -233,6 +243,20 @@ namespace PlatformerStarter.Tests
             Events.PostEvent("e5rev");
             _game.Tick(2);
             Assert.Equal(3, sprite.AnimationData.AnimationFramesList[0].X);
+
+            // units on an owner that is no animated sprite do nothing; a clone's units are its own
+            Event_ControlAnimationListener plain = new Event_ControlAnimationListener();
+            plain.ControlUnits.Add(new Event_ControlAnimationListener.ControlUnit());
+            plain.ControlUnits[0].Events.Add("e5play");
+            Place<T2DSceneObject>(null, Vector2.Zero, plain);
+            T2DAnimatedSprite copy = (T2DAnimatedSprite)sprite.Clone();
+            copy.AnimationData = Anim(4);
+            TorqueObjectDatabase.Instance.Register(copy);
+            _placed.Add(copy);
+            frame = sprite.CurrentFrame;
+            Events.PostEvent("e5play");
+            _game.Tick(10);
+            Assert.NotEqual(frame, sprite.CurrentFrame);
         }
 
         [Fact]
@@ -249,10 +273,18 @@ namespace PlatformerStarter.Tests
             sprite.Components.AddComponent(swap);
             TorqueObjectDatabase.Instance.Register(sprite);
             _placed.Add(sprite);
+            T2DAnimatedSprite copy = (T2DAnimatedSprite)sprite.Clone();
+            TorqueObjectDatabase.Instance.Register(copy);
+            _placed.Add(copy);
+            // units on an owner that is no animated sprite do nothing
+            Event_SwapAnimationListener plain = new Event_SwapAnimationListener();
+            plain.AnimationUnits.Add(new Event_SwapAnimationListener.AnimationUnit());
+            Place<T2DSceneObject>(null, Vector2.Zero, plain);
 
             Events.PostEvent("e17");
             _game.Tick(2);
             Assert.Same(second, sprite.AnimationData);
+            Assert.Same(second, copy.AnimationData);
             Events.PostEvent("e17");
             _game.Tick(2);
             Assert.Same(first, sprite.AnimationData);
@@ -272,10 +304,20 @@ namespace PlatformerStarter.Tests
             sprite.Components.AddComponent(swap);
             TorqueObjectDatabase.Instance.Register(sprite);
             _placed.Add(sprite);
+            T2DStaticSprite copy = (T2DStaticSprite)sprite.Clone();
+            TorqueObjectDatabase.Instance.Register(copy);
+            _placed.Add(copy);
+            // units on an owner that is no static sprite do nothing
+            Event_SwapMaterialListener plain = new Event_SwapMaterialListener();
+            plain.MaterialUnits.Add(new Event_SwapMaterialListener.MaterialUnit());
+            plain.MaterialUnits[0].Events.Add("e18");
+            plain.MaterialUnits[0].MaterialToSwap = other;
+            Place<T2DAnimatedSprite>(null, Vector2.Zero, plain);
 
             Events.PostEvent("e18");
             _game.Tick(2);
             Assert.Same(other, sprite.Material);
+            Assert.Same(other, copy.Material);
             Assert.False(Events.HasListener(unit));
         }
 
@@ -357,6 +399,9 @@ namespace PlatformerStarter.Tests
             music.Events.Add("e11");
             music.MusicToPlay.Add("theme");
             Place<T2DSceneObject>(null, Vector2.Zero, sound, loop, music);
+            Event_SoundListener silent = new Event_SoundListener();
+            silent.Events.Add("e9");
+            Place<T2DSceneObject>(null, Vector2.Zero, silent);
 
             Events.PostEvent("e9");
             Events.PostEvent("e10");
@@ -365,10 +410,10 @@ namespace PlatformerStarter.Tests
             Assert.Contains("sound: data\\sounds\\general boom", played);
             Assert.Contains("sound: data\\sounds\\general hum", played);
             Assert.Contains(" theme", played);
+            Assert.False(DevConsole.IsLogVisible);
             Events.PostEvent("e11");
             Assert.DoesNotContain("theme", Output(2));
             Game.Instance.StopMusic();
-            DevConsole.Instance.HideLog();
         }
 
         [Fact]
@@ -381,7 +426,11 @@ namespace PlatformerStarter.Tests
             spawn.SpawnDirection = new Vector2(1, 0);
             spawn.SpawnForce = 5;
             spawn.SpawnSound.Add("pop");
-            Place<T2DSceneObject>(null, new Vector2(5, 5), spawn);
+            Trigger_EventTimer timer = new Trigger_EventTimer();
+            timer.TimeBetweenCallEvent = 0.05f;
+            timer.CallEvents.Add("e16tick");
+            List<string> ticks = Listen("e16tick");
+            Place<T2DSceneObject>(null, new Vector2(5, 5), spawn, timer);
             Events.PostEvent("e16");
             Assert.DoesNotContain("pop", Output(3));
 
@@ -394,6 +443,10 @@ namespace PlatformerStarter.Tests
             Assert.Equal(new Vector2(5, 0), spawned[0].Physics.Velocity);
             Assert.InRange(spawned[0].Position.X, 5.01f, 5.5f);
             Assert.False(template.IsRegistered);
+            // the owner's other ticks go on
+            ticks.Clear();
+            _game.Tick(6);
+            Assert.Contains("+", ticks);
         }
 
         // ---- E12 ExitGame, E13 ParticleEffect, E14 Rumble, E15 Score
