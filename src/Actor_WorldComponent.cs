@@ -91,7 +91,7 @@ namespace PlatformerStarter
 
         protected bool _lastMoveRight = true;
         protected bool _meleeVisible = true;
-        protected bool _isCrouched = true;
+        protected bool _isStanding = true;
         protected bool _allowJHorizontalMove = true;
 
         protected T2DAnimationData _crouchWalkAnim;
@@ -868,12 +868,11 @@ namespace PlatformerStarter
             {
                 _crouching = value;
                 
-                // _isCrouched is inverted relative to its name: true means standing. The standing
-                // branch restores Y values from _initCrouchY, and the crouching branch flips it to
-                // false, so each branch runs once per transition.
-                if ((!(_crouching)) && (!(_isCrouched)))  //not crouching
+                // The standing branch restores Y values from _initCrouchY, and the crouching branch
+                // sets _isStanding to false, so each branch runs once per transition.
+                if ((!(_crouching)) && (!(_isStanding)))  //not crouching
                 {
-                    _isCrouched = true;  //got here, so no longer crouching
+                    _isStanding = true;  //got here, so no longer crouching
                     
                     T2DPolyImage getImage;
                     //reset our collision poly image array
@@ -890,9 +889,9 @@ namespace PlatformerStarter
                     _actor.Collision.InstallImage(getImage);
                     
                 }
-                else if ((_crouching) && (_isCrouched))  
+                else if ((_crouching) && (_isStanding))  
                 {
-                    _isCrouched = false;  //got here, crouching, so we're no longer not crouching
+                    _isStanding = false;  //got here, crouching, so we're no longer not crouching
                     float initYValue = 0;
                     T2DPolyImage getImage;
 
@@ -1358,17 +1357,17 @@ namespace PlatformerStarter
         /// <param name="ammoMod">The number of ammo to change the actual inventory value by.</param>
         public virtual void UpdateAmmo(float ammoMod)  
         {
-            Inventory_Manager am;
-            am = _actor.Components.FindComponent<Inventory_Manager>();
+            Inventory_Manager invMan;
+            invMan = _actor.Components.FindComponent<Inventory_Manager>();
 
             
-            if (am == null)
+            if (invMan == null)
                 return;
 
             // Every slot whose name matches is visited. With duplicate names the read keeps the
             // last slot's value, while a modification changes every matching slot and adds to
             // _shootAmmo once per match.
-            foreach (Inventory_Manager.InventorySlot objSlot in am.Inventory)
+            foreach (Inventory_Manager.InventorySlot objSlot in invMan.Inventory)
             {
                 if (objSlot.ItemName == _ammoInventory)
                 {
@@ -1717,7 +1716,7 @@ namespace PlatformerStarter
 
                 // notify controller the ground stops us
                 if (Controller is ActorController)
-                    (Controller as ActorController).ActorHitWall(this, info, dot);
+                    Controller.ActorHitWall(this, info, dot);
 
                 // A wall hit cancels any speed inherited from a shooter or platform.
                 _inheritedVelocity = Vector2.Zero;
@@ -1908,10 +1907,10 @@ namespace PlatformerStarter
             // lookup is not null-checked.
             if ((_abilityShoot) && (_ammoInventory != string.Empty))
             {
-                Inventory_Manager am;
-                am = _actor.Components.FindComponent<Inventory_Manager>();
+                Inventory_Manager invMan;
+                invMan = _actor.Components.FindComponent<Inventory_Manager>();
 
-                foreach(Inventory_Manager.InventorySlot objSlot in am.Inventory)
+                foreach(Inventory_Manager.InventorySlot objSlot in invMan.Inventory)
                 {
                     if (objSlot.ItemName == _ammoInventory)
                         objSlot.CurrentValue = _baseAmmo;
@@ -1946,7 +1945,7 @@ namespace PlatformerStarter
 
             if (Controller != null)
             {
-                (Controller as ActorController).ActorSpawned(this);
+                Controller.ActorSpawned(this);
             }
 
             if (_abilityParticleFX)
@@ -1989,7 +1988,7 @@ namespace PlatformerStarter
             //Inventory updating
             if (_actor.Components.FindComponent<Inventory_Manager>() != null) //old actor has items - pull to new actor
             {
-                Inventory_Manager swapActorInv = new Inventory_Manager();
+                Inventory_Manager swapActorInv;
                 swapActorInv = _actor.Components.FindComponent<Inventory_Manager>();
 
                 // If the new actor has no inventory, the old Inventory_Manager component is moved
@@ -2152,7 +2151,7 @@ namespace PlatformerStarter
             if (Controller != null)
             {
                 //superclass
-                (Controller as ActorController).ActorDamaged(this, damage, sourceObject);
+                Controller.ActorDamaged(this, damage, sourceObject);
             }
 
             if (_abilityParticleFX)
