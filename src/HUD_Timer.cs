@@ -308,7 +308,7 @@ namespace PlatformerStarter
             {
                 if (GUI.Folder == null)
                 {
-                    GUI.Folder = (TorqueFolder)GUICanvas.Instance;
+                    GUI.Folder = GUICanvas.Instance;
                 }
             }
             else
@@ -399,8 +399,8 @@ namespace PlatformerStarter
                         }
 
                         //minutes calculation
-                        float minuteR = (float)(CurrentTime % 60f);
-                        float hourT = 0;
+                        float seconds = CurrentTime % 60f;
+                        float minutes = 0;
                         // Counts whole minutes by subtracting 60 until the value goes negative.
                         // For 125 s, 65 and 5 each count and -55 stops, giving 2. With 125 % 60 =
                         // 5, the text reads "02:05". A negative time skips the loop and shows 00
@@ -411,35 +411,35 @@ namespace PlatformerStarter
                             i -= 60;
                             if (i >= 0)
                             {
-                                hourT++;
+                                minutes++;
                             }
                         }
-                        string hourR = "";
-                        if (hourT <= 9)
+                        string minutesText = "";
+                        if (minutes <= 9)
                         {
-                            hourR = "0" + hourT.ToString();
+                            minutesText = "0" + minutes.ToString();
                         }
                         else
                         {
-                            hourR = hourT.ToString();
+                            minutesText = minutes.ToString();
                         }
 
                         //seconds calculation
-                        string minR = "";
-                        // minuteR holds the seconds part; values 0 to 9 get a leading zero, so 7
+                        string secondsText = "";
+                        // seconds holds the seconds part; values 0 to 9 get a leading zero, so 7
                         // becomes "07".
-                        if (minuteR <= 9)
+                        if (seconds <= 9)
                         {
-                            minR = "0" + minuteR.ToString();
+                            secondsText = "0" + seconds.ToString();
                         }
                         else
                         {
-                            minR = minuteR.ToString();
+                            secondsText = seconds.ToString();
                         }
 
                         // Minutes are not capped, so 6000 s shows "100:00". The text only changes
                         // on a whole-second step, so a paused timer keeps its last text.
-                        _GUIHUDTimerText.Text = hourR + ":" + minR;
+                        _GUIHUDTimerText.Text = minutesText + ":" + secondsText;
                     }
                 }
             }
@@ -490,7 +490,7 @@ namespace PlatformerStarter
             _GUIHUDTimerText.Name = "HUDWindow1";
             _GUIHUDTimerText.Style = _GUIHUDTimerTextStyle;
             _GUIHUDTimerText.Visible = true;
-            _GUIHUDTimerText.Folder = ( TorqueFolder ) _GUIHUDTimerWindow;
+            _GUIHUDTimerText.Folder = _GUIHUDTimerWindow;
 
             switch (_tSize)
             {
@@ -539,8 +539,7 @@ namespace PlatformerStarter
             }
             else
             {
-                T2DSceneObject owner = new T2DSceneObject();
-                owner = Owner as T2DSceneObject;
+                T2DSceneObject owner = Owner as T2DSceneObject;
 
                 _pos = new Vector2(owner.Position.X, owner.Position.Y);
                 _size = new Vector2(owner.Size.X, owner.Size.Y);
@@ -554,8 +553,8 @@ namespace PlatformerStarter
             _GUIHUDTimerText.Size = new GarageGames.Torque.MathUtil.SizeF(_size.X, _size.Y);
 
             //minutes calculation
-            float minute = (float)(CurrentTime % 60f);
-            float hour = 0;
+            float seconds = CurrentTime % 60f;
+            float minutes = 0;
             // CurrentTime was just set to StartTime, so minutes taken from StartTime and seconds
             // taken from CurrentTime describe the same value.
             float i = StartTime;
@@ -564,31 +563,31 @@ namespace PlatformerStarter
                 i -= 60;
                 if (i >= 0)
                 {
-                    hour++;
+                    minutes++;
                 }
             }
-            string hR = "";
-            if (hour <= 9)
+            string minutesText = "";
+            if (minutes <= 9)
             {
-                hR = "0" + hour.ToString();
+                minutesText = "0" + minutes.ToString();
             }
             else
             {
-                hR = hour.ToString();
+                minutesText = minutes.ToString();
             }
 
             //seconds calculation
-            string mR = "";
-            if (minute <= 9)
+            string secondsText = "";
+            if (seconds <= 9)
             {
-                mR = "0" + minute.ToString();
+                secondsText = "0" + seconds.ToString();
             }
             else
             {
-                mR = minute.ToString();
+                secondsText = seconds.ToString();
             }
 
-            _GUIHUDTimerText.Text = hR + ":" + mR;
+            _GUIHUDTimerText.Text = minutesText + ":" + secondsText;
 
             TimerState = _enumTimerState.Created;
             // LastTimerState starts as Created so that the first tick seen as Running posts the
@@ -848,17 +847,17 @@ namespace PlatformerStarter
         {
             base.CopyTo(obj);
 
-            HUD_Timer obj2 = obj as HUD_Timer;
-            obj2.AutoRun = AutoRun;
-            obj2.Behavior = Behavior;
-            obj2.TimerCarriesOver = TimerCarriesOver;
-            obj2.TextSize = TextSize;
-            obj2.StartTime = StartTime;
-            obj2.EndTime = EndTime;
+            HUD_Timer copy = obj as HUD_Timer;
+            copy.AutoRun = AutoRun;
+            copy.Behavior = Behavior;
+            copy.TimerCarriesOver = TimerCarriesOver;
+            copy.TextSize = TextSize;
+            copy.StartTime = StartTime;
+            copy.EndTime = EndTime;
             // These lines assign references, so the copy and the source share the same list
             // instances. Editing one component's event lists changes both.
-            obj2.TimerCallsEvents = TimerCallsEvents;
-            obj2.TimerListensFor = TimerListensFor;
+            copy.TimerCallsEvents = TimerCallsEvents;
+            copy.TimerListensFor = TimerListensFor;
         }
 
         protected override bool _OnRegister(TorqueObject owner)
