@@ -22,34 +22,34 @@ namespace PlatformerStarter
             if (!base._OnRegister(owner) || !(owner is T2DSceneObject))
                 return false;
                
-            GUIStyle guiHUDTimerParentWindow = new GUIStyle( );
-            guiHUDTimerParentWindow.IsOpaque = false;
+            GUIStyle scoreWindowStyle = new GUIStyle( );
+            scoreWindowStyle.IsOpaque = false;
             // No anchor flags are set on the parent window; only the bitmap style anchors to the
             // left and top.
-            guiHUDTimerParentWindow.Anchor = (AnchorFlags)0;
-            _GUIHUDTimerBitmapStyle = new GUIBitmapStyle( );
-            this._GUIHUDTimerBitmapStyle.HasBorder = true;
-            this._GUIHUDTimerBitmapStyle.Anchor = (AnchorFlags)((int)AnchorFlags.Left | (int)AnchorFlags.Top);
-            this._GUIHUDTimerWindow = new GUIControl( );
-            this._GUIHUDTimerWindow.Style = ( GUIStyle )guiHUDTimerParentWindow;
-            this._GUIHUDTimerWindow.Name = "TheScore";
-            this._GUIHUDTimerWindow.SetPosition(new Vector2(0, 0));
+            scoreWindowStyle.Anchor = AnchorFlags.None;
+            _GUIScoreBitmapStyle = new GUIBitmapStyle( );
+            this._GUIScoreBitmapStyle.HasBorder = true;
+            this._GUIScoreBitmapStyle.Anchor = AnchorFlags.Left | AnchorFlags.Top;
+            this._GUIScoreWindow = new GUIControl( );
+            this._GUIScoreWindow.Style = scoreWindowStyle;
+            this._GUIScoreWindow.Name = "TheScore";
+            this._GUIScoreWindow.SetPosition(new Vector2(0, 0));
             // The parent window has zero size. The text sizes itself to its content through
             // SizeToText.
-            this._GUIHUDTimerWindow.Size = new GarageGames.Torque.MathUtil.SizeF(0, 0);
-            _GUIHUDTimerTextStyle = new GUITextStyle( );
-             _GUIHUDTimerTextStyle.SizeToText = true;
-             _GUIHUDTimerTextStyle.Alignment = TextAlignment.Left;
+            this._GUIScoreWindow.Size = new GarageGames.Torque.MathUtil.SizeF(0, 0);
+            _GUIScoreTextStyle = new GUITextStyle( );
+             _GUIScoreTextStyle.SizeToText = true;
+             _GUIScoreTextStyle.Alignment = TextAlignment.Left;
              
-            this._GUIHUDTimerText = new GUIText();
-            this._GUIHUDTimerText.Name = "ScoreWindow1";
-            this._GUIHUDTimerText.Style = (GUIStyle)this._GUIHUDTimerTextStyle;
-            this._GUIHUDTimerText.Visible = true;
+            this._GUIScoreText = new GUIText();
+            this._GUIScoreText.Name = "ScoreWindow1";
+            this._GUIScoreText.Style = this._GUIScoreTextStyle;
+            this._GUIScoreText.Visible = true;
             // The text is parented to the score window, so attaching the window to the canvas
             // below also shows the text.
-            this._GUIHUDTimerText.Folder = this._GUIHUDTimerWindow;
+            this._GUIScoreText.Folder = this._GUIScoreWindow;
 
-            _GUIHUDTimerTextStyle.FontType = "data\\fonts\\BPNumbers";
+            _GUIScoreTextStyle.FontType = "data\\fonts\\BPNumbers";
 
             // This compares the exact runtime type name, so any subclass of T2DSceneObject takes
             // the else branch, which reads it through the same base type.
@@ -60,8 +60,7 @@ namespace PlatformerStarter
             }
             else
             {
-                GarageGames.Torque.T2D.T2DSceneObject tempSprite = new GarageGames.Torque.T2D.T2DStaticSprite();
-                tempSprite = Owner as GarageGames.Torque.T2D.T2DSceneObject;
+                GarageGames.Torque.T2D.T2DSceneObject tempSprite = Owner as GarageGames.Torque.T2D.T2DSceneObject;
                 _pos = new Vector2(tempSprite.Position.X, tempSprite.Position.Y);
                 _size = new Vector2(tempSprite.Size.X, tempSprite.Size.Y);
             }
@@ -70,8 +69,8 @@ namespace PlatformerStarter
             // 1280-pixel-wide screen and a camera extent of 100, an x of -10 becomes 640 + 12.8 *
             // -10 = 512.
             Vector2 screenConv = Game.Instance.thisPlatform.ConvertScreenToWorldCoords(new Vector2(_pos.X - _size.X / 2, _pos.Y - _size.Y / 2));
-            this._GUIHUDTimerText.SetPosition(new Vector2((float)screenConv.X, (float)screenConv.Y));
-            this._GUIHUDTimerText.Size = new GarageGames.Torque.MathUtil.SizeF(_size.X, _size.Y);
+            this._GUIScoreText.SetPosition(new Vector2(screenConv.X, screenConv.Y));
+            this._GUIScoreText.Size = new GarageGames.Torque.MathUtil.SizeF(_size.X, _size.Y);
                 
             float theTimerVal = HUD_Timer.GetTimerValue();
             // The scene must hold an object named "mel" that has an Actor_PlayerComponent.
@@ -79,7 +78,7 @@ namespace PlatformerStarter
             // Health is divided by the timer value over 60. For example, health 1200 with a timer
             // value of 120 gives 1200 / 2 = 600.
             int score = (int)(playerHealth / ((theTimerVal) / 60));
-            _GUIHUDTimerText.Text = score.ToString();
+            _GUIScoreText.Text = score.ToString();
             // Hooking the window into the canvas is what makes the score render. GUI.Folder is
             // therefore the canvas when _OnUnregister runs.
             GUI.Folder = GUICanvas.Instance;
@@ -90,20 +89,20 @@ namespace PlatformerStarter
         {
             // This walks every control on the canvas and marks each one with either name for
             // deletion, not only this component's own controls.
-            foreach (TorqueObject guiHUDTimerStuff in this.GUI.Folder)
+            foreach (TorqueObject guiObject in this.GUI.Folder)
             {
-                if (guiHUDTimerStuff.Name == "TheScore" || guiHUDTimerStuff.Name == "ScoreWindow1")
-                    guiHUDTimerStuff.MarkForDelete = true;
+                if (guiObject.Name == "TheScore" || guiObject.Name == "ScoreWindow1")
+                    guiObject.MarkForDelete = true;
             }
 
             // These values are written when the component unregisters. They set the carried-over
             // health to HealthOnNextLevel and reset the stored level time to 0.
             Game.Instance.PersistenceManager.SetStringValue("player-health", _healthNext.ToString());
             Game.Instance.PersistenceManager.SetStringValue("leveltime", "0");
-            this._GUIHUDTimerWindow = null;
-            this._GUIHUDTimerBitmapStyle = null;
-            this._GUIHUDTimerTextStyle = null;
-            this._GUIHUDTimerText = null;
+            this._GUIScoreWindow = null;
+            this._GUIScoreBitmapStyle = null;
+            this._GUIScoreTextStyle = null;
+            this._GUIScoreText = null;
             base._OnUnregister();
         }
 
@@ -124,7 +123,7 @@ namespace PlatformerStarter
 
         public GUIControl GUI
         {
-            get { return this._GUIHUDTimerWindow; }
+            get { return this._GUIScoreWindow; }
         }
 
         /// <summary>
@@ -139,10 +138,10 @@ namespace PlatformerStarter
 
         protected Vector2 _pos;
         protected Vector2 _size;
-        protected GUIControl _GUIHUDTimerWindow;
-        protected GUIBitmapStyle _GUIHUDTimerBitmapStyle;
-        protected GUITextStyle _GUIHUDTimerTextStyle;
-        protected GUIText _GUIHUDTimerText;
+        protected GUIControl _GUIScoreWindow;
+        protected GUIBitmapStyle _GUIScoreBitmapStyle;
+        protected GUITextStyle _GUIScoreTextStyle;
+        protected GUIText _GUIScoreText;
         protected float _healthNext = 1200;
         #endregion       
 
