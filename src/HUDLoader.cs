@@ -79,16 +79,14 @@ namespace PlatformerStarter
 					switch (TypeName)
 					{
 						case "T2DSceneObject":
-							T2DSceneObject sceneReference = new T2DSceneObject();
-							sceneReference = scene.Objects[i] as T2DSceneObject;
+							T2DSceneObject sceneReference = scene.Objects[i] as T2DSceneObject;
 							// Every HUD item is named "hud" so that HUDIsActive and ResetHUD can
 							// find them by name later.
 							sceneReference.Name = "hud";
 							HUDObject.Add(sceneReference);
 							continue;
 						case "T2DAnimatedSprite":
-							T2DAnimatedSprite animReference = new T2DAnimatedSprite();
-							animReference = scene.Objects[i] as T2DAnimatedSprite;
+							T2DAnimatedSprite animReference = scene.Objects[i] as T2DAnimatedSprite;
 							animReference.Name = "hud";
 							HUDObject.Add(animReference);
 							continue;
@@ -208,13 +206,13 @@ namespace PlatformerStarter
 		{
 			// Only the first object named "hud" is checked, and only a HUD_Bar gets its GUI
 			// rebuilt.
-			TorqueComponent Test = TorqueObjectDatabase.Instance.FindObject<TorqueComponent>("hud") as TorqueComponent;
-			if (Test != null)
+			TorqueComponent hudComponent = TorqueObjectDatabase.Instance.FindObject<TorqueComponent>("hud");
+			if (hudComponent != null)
 			{
 				DevConsole.Log("Found something!");
-				if (Test is HUD_Bar)
+				if (hudComponent is HUD_Bar)
 				{
-					(Test as HUD_Bar).CreateHUDBarGUI();
+					(hudComponent as HUD_Bar).CreateHUDBarGUI();
 				}
 			}
 		}
@@ -227,11 +225,11 @@ namespace PlatformerStarter
 			{
 				// This scans only the current folder, so HUD items registered elsewhere are
 				// untouched. A "hud" object that is not a T2DSceneObject would throw here.
-				foreach (TorqueObject hudEnabled in TorqueObjectDatabase.Instance.CurrentFolder)
+				foreach (TorqueObject hudItem in TorqueObjectDatabase.Instance.CurrentFolder)
 				{
-					if (hudEnabled.Name == "hud")
+					if (hudItem.Name == "hud")
 					{
-						(hudEnabled as T2DSceneObject).VisibilityLevel = 0.0f;
+						(hudItem as T2DSceneObject).VisibilityLevel = 0.0f;
 					}
 				}
 				// The flag is set even when no HUD objects were found.
@@ -239,11 +237,11 @@ namespace PlatformerStarter
 			}
 			else if (isActive == ishudon)
 			{
-				foreach (TorqueObject hudDisabled in TorqueObjectDatabase.Instance.CurrentFolder)
+				foreach (TorqueObject hudItem in TorqueObjectDatabase.Instance.CurrentFolder)
 				{
-					if (hudDisabled.Name == "hud")
+					if (hudItem.Name == "hud")
 					{
-						(hudDisabled as T2DSceneObject).VisibilityLevel = 1.0f;
+						(hudItem as T2DSceneObject).VisibilityLevel = 1.0f;
 					}
 				}
 				Game.Instance._hudIsAlive = true;

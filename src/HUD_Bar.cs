@@ -234,12 +234,12 @@ namespace PlatformerStarter
                                     case _enumBarCellsDirection.MaxToMin:
                                         // The frame is rounded and clamped to 0..Count-1. With 10
                                         // frames and delta 5, armour 30 gives 10 - 6 = 4.
-                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp((float)Math.Round(_barImage.AnimationFramesList.Count - _pComp.Armor / (float)_barCellsDelta), 0, _barImage.AnimationFramesList.Count - 1)));
+                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp((float)Math.Round(_barImage.AnimationFramesList.Count - _pComp.Armor / _barCellsDelta), 0, _barImage.AnimationFramesList.Count - 1)));
                                                break;
                                     case _enumBarCellsDirection.MinToMax:
                                         // With delta 5, armour 30 gives 6 - 1 = 5, and armour 0
                                         // gives -1, clamped to 0. Math.Round rounds halves to even.
-                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp((float)Math.Round(_pComp.Armor / (float)_barCellsDelta - 1), 0, _barImage.AnimationFramesList.Count - 1)));
+                                        _tAnim.SetAnimationFrame(Convert.ToUInt32(MathHelper.Clamp((float)Math.Round(_pComp.Armor / _barCellsDelta - 1), 0, _barImage.AnimationFramesList.Count - 1)));
                                         break;
                                 }
                             }
@@ -321,7 +321,7 @@ namespace PlatformerStarter
                         // Delta is MaxHealth per frame, rounded. 100 over 10 frames gives 10, and
                         // 25 over 10 gives 2.5, which rounds to even, 2. Under 5 gives 1, so health
                         // 0 never divides 0 by 0.
-                        _barCellsDelta = Math.Max(1, Convert.ToInt32(Math.Round((float)_pComp.MaxHealth / _barImage.AnimationFramesList.Count)));
+                        _barCellsDelta = Math.Max(1, Convert.ToInt32(Math.Round(_pComp.MaxHealth / _barImage.AnimationFramesList.Count)));
                         _barLastValue = _pComp.Health;
                         break;
                     case _enumBarTypes.Lives:
@@ -329,11 +329,11 @@ namespace PlatformerStarter
                         {//Lives is below number of cells
                             // Lives must be above zero here. Dividing by 0 gives infinity, which
                             // Convert.ToInt32 rejects with an OverflowException.
-                            _barCellsDelta = Convert.ToInt32(Math.Round((float)_barImage.AnimationFramesList.Count / (float)_pComp.Lives));
+                            _barCellsDelta = Convert.ToInt32(Math.Round((float)_barImage.AnimationFramesList.Count / _pComp.Lives));
                         }
                         else
                         {//Lives count is above number of cells
-                            _barCellsDelta = Convert.ToInt32(Math.Round((float)_pComp.Lives / (float)_barImage.AnimationFramesList.Count));
+                            _barCellsDelta = Convert.ToInt32(Math.Round((float)_pComp.Lives / _barImage.AnimationFramesList.Count));
                         }
                         _barLastValue = _pComp.Lives;
                         break;
@@ -341,7 +341,7 @@ namespace PlatformerStarter
                         // The current armour is treated as the maximum. 50 armour over 10 frames
                         // gives delta 5. Under 5 (none, say) gives 1, so losing armour gained later
                         // never divides 0 by 0.
-                        _barCellsDelta = Math.Max(1, Convert.ToInt32(Math.Round((float)_pComp.Armor / _barImage.AnimationFramesList.Count)));
+                        _barCellsDelta = Math.Max(1, Convert.ToInt32(Math.Round(_pComp.Armor / _barImage.AnimationFramesList.Count)));
                         _barLastValue = _pComp.Armor;
                         break;
                     case _enumBarTypes.Custom:
@@ -361,12 +361,12 @@ namespace PlatformerStarter
                                     // throws on conversion.
                                     if (slot.MaximumValue < _barImage.AnimationFramesList.Count)
                                     {//Maximum value is below number of cells
-                                        _barCellsDelta = Convert.ToInt32(Math.Round((float)_barImage.AnimationFramesList.Count / (float)(slot.MaximumValue-slot.MinimumValue)));
+                                        _barCellsDelta = Convert.ToInt32(Math.Round((float)_barImage.AnimationFramesList.Count / (slot.MaximumValue-slot.MinimumValue)));
                                     }
                                     else
                                     {//Maximum value is above number of cells
                                         // With 10 frames and a span of 40, delta is 40 / 10 = 4.
-                                        _barCellsDelta = Convert.ToInt32(Math.Round((float)(slot.MaximumValue- slot.MinimumValue) / (float)_barImage.AnimationFramesList.Count));
+                                        _barCellsDelta = Convert.ToInt32(Math.Round((slot.MaximumValue- slot.MinimumValue) / _barImage.AnimationFramesList.Count));
                                     }
                                     _barLastValue = slot.CurrentValue;
                                 }

@@ -68,9 +68,9 @@ namespace PlatformerStarter
             // right after adding the tick callback.
             if (IsCreated)
             {
-                var ball1 = Game.Instance.GetPlayerActor(false);
+                var actor = Game.Instance.GetPlayerActor(false);
 
-                if (ball1 != null)
+                if (actor != null)
                 {
                     _elapsed += elapsed;
                     if (_elapsed >= 0.1f)
@@ -82,7 +82,7 @@ namespace PlatformerStarter
                     Game.Instance._hudLoader.HUDIsActive(true);
                     
                 }
-                else if (ball1 == null)
+                else if (actor == null)
                 {
                     Game.Instance._hudLoader.HUDIsActive(false);
                   

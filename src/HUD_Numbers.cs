@@ -209,7 +209,7 @@ namespace PlatformerStarter
 
                 _GUIHUDNumbersWindow = new GUIControl();
                 _GUIHUDNumbersWindow.Style = _GUIHUDNumbersWindowStyle;
-                ((TorqueBase)_GUIHUDNumbersWindow).Name = "TheHUD";
+                _GUIHUDNumbersWindow.Name = "TheHUD";
                 _GUIHUDNumbersWindow.SetPosition(new Vector2(0, 0));
                 // The zero-sized window at the origin only acts as the folder holding the text
                 // control.
@@ -224,10 +224,10 @@ namespace PlatformerStarter
                 _GUIHUDNumbersTextStyle.Alignment = TextAlignment.Left;
 
                 _GUIHUDNumbersText = new GUIText();
-                ((TorqueBase)_GUIHUDNumbersText).Name = "HUDWindow1";
-                ((GUIControl)_GUIHUDNumbersText).Style = _GUIHUDNumbersTextStyle;
-                ((GUIControl)_GUIHUDNumbersText).Visible = true;
-                ((TorqueObject)_GUIHUDNumbersText).Folder = _GUIHUDNumbersWindow;
+                _GUIHUDNumbersText.Name = "HUDWindow1";
+                _GUIHUDNumbersText.Style = _GUIHUDNumbersTextStyle;
+                _GUIHUDNumbersText.Visible = true;
+                _GUIHUDNumbersText.Folder = _GUIHUDNumbersWindow;
 
                 switch (_tSize)
                 {
@@ -255,15 +255,14 @@ namespace PlatformerStarter
                 }
                 // This is an exact type-name test, so subclasses fall to the else branch, which
                 // reads them as the scene objects they are.
-                if (((TorqueComponent)this).Owner.GetType().Name == "T2DSceneObject")
+                if (Owner.GetType().Name == "T2DSceneObject")
                 {
-                    _pos = new Vector2((((TorqueComponent)this).Owner as T2DSceneObject).Position.X, (((TorqueComponent)this).Owner as T2DSceneObject).Position.Y);
-                    _size = new Vector2((((TorqueComponent)this).Owner as T2DSceneObject).Size.X, (((TorqueComponent)this).Owner as T2DSceneObject).Size.Y);
+                    _pos = new Vector2((Owner as T2DSceneObject).Position.X, (Owner as T2DSceneObject).Position.Y);
+                    _size = new Vector2((Owner as T2DSceneObject).Size.X, (Owner as T2DSceneObject).Size.Y);
                 }
                 else
                 {
-                    T2DSceneObject _tObject = new T2DSceneObject();
-                    _tObject = (((TorqueComponent)this).Owner as T2DSceneObject);
+                    T2DSceneObject _tObject = Owner as T2DSceneObject;
                     _pos = new Vector2(_tObject.Position.X, _tObject.Position.Y);
                     _size = new Vector2(_tObject.Size.X, _tObject.Size.Y);
                 }

@@ -147,7 +147,7 @@ namespace PlatformerStarter
 
                 _GUIHUDTextWindow = new GUIControl();
                 _GUIHUDTextWindow.Style = _GUIHUDTextWindowStyle;
-                ((TorqueBase)_GUIHUDTextWindow).Name = "TheHUD";
+                _GUIHUDTextWindow.Name = "TheHUD";
                 _GUIHUDTextWindow.SetPosition(new Vector2(0, 0));
                 _GUIHUDTextWindow.Size = new GarageGames.Torque.MathUtil.SizeF(0, 0);
 
@@ -159,10 +159,10 @@ namespace PlatformerStarter
                 _GUIHUDTextTextStyle.Alignment = TextAlignment.Left;
 
                 _GUIHUDTextText = new GUIText();
-                ((TorqueBase)_GUIHUDTextText).Name = "HUDWindow1";
-                ((GUIControl)_GUIHUDTextText).Style = _GUIHUDTextTextStyle;
-                ((GUIControl)_GUIHUDTextText).Visible = true;
-                ((TorqueObject)_GUIHUDTextText).Folder = _GUIHUDTextWindow;
+                _GUIHUDTextText.Name = "HUDWindow1";
+                _GUIHUDTextText.Style = _GUIHUDTextTextStyle;
+                _GUIHUDTextText.Visible = true;
+                _GUIHUDTextText.Folder = _GUIHUDTextWindow;
                 //for custom designs (if external fonts are wanted, they can be put in the main overall games GUIStyle script for the game.gas file)
                 switch (_tSize)
                 {
@@ -191,15 +191,14 @@ namespace PlatformerStarter
                 }
                 // This is an exact type-name test. Any other owner type is read as the scene
                 // object it is.
-                if (((TorqueComponent)this).Owner.GetType().Name == "T2DSceneObject")
+                if (Owner.GetType().Name == "T2DSceneObject")
                 {
-                    _pos = new Vector2((((TorqueComponent)this).Owner as T2DSceneObject).Position.X, (((TorqueComponent)this).Owner as T2DSceneObject).Position.Y);
-                    _size = new Vector2((((TorqueComponent)this).Owner as T2DSceneObject).Size.X, (((TorqueComponent)this).Owner as T2DSceneObject).Size.Y);
+                    _pos = new Vector2((Owner as T2DSceneObject).Position.X, (Owner as T2DSceneObject).Position.Y);
+                    _size = new Vector2((Owner as T2DSceneObject).Size.X, (Owner as T2DSceneObject).Size.Y);
                 }
                 else
                 {
-                    T2DSceneObject _tObject = new T2DSceneObject();
-                    _tObject = (((TorqueComponent)this).Owner as T2DSceneObject);
+                    T2DSceneObject _tObject = Owner as T2DSceneObject;
                     _pos = new Vector2(_tObject.Position.X, _tObject.Position.Y);
                     _size = new Vector2(_tObject.Size.X, _tObject.Size.Y);
                 }
