@@ -374,7 +374,7 @@ namespace PlatformerStarter
                 Color c = new Color( (byte)0, (byte)0, (byte)0, (byte)128 );
                 // This is a half-transparent black (alpha 128 of 255), the same height as the
                 // window: 15 + 300 + 30 = 345, capped at the screen height.
-                DrawUtil.RectFill( Vector2.Zero, new Vector2( Game.Instance.thisPlatform.Screen.Width, Math.Min( Game.Instance.thisPlatform.Screen.Height, _textBasePos.Y + ( _maxConsoleHistoryLines * 30 ) + 30 ) ), c );
+                DrawUtil.RectFill( Vector2.Zero, new Vector2( Game.Instance.thisPlatform.Screen.Width, Math.Min( Game.Instance.thisPlatform.Screen.Height, _textBasePos.Y + ( _maxConsoleHistoryLines * _lineHeight ) + _lineHeight ) ), c );
             }
 
         }
@@ -1268,11 +1268,11 @@ namespace PlatformerStarter
                 if (arguments.Length != 2 || arguments[1] == null)
                     return false;
 
-                TorqueBase dtb = TorqueObjectDatabase.Instance.FindObject(arguments[1]);
+                TorqueBase found = TorqueObjectDatabase.Instance.FindObject(arguments[1]);
 
-                if (dtb != null)
+                if (found != null)
                 {
-                    (dtb as TorqueObject).MarkForDelete = true;
+                    (found as TorqueObject).MarkForDelete = true;
                     DevConsole.Log("Scene object '" + arguments[1] + "' has been killed.");
                 }
                 else

@@ -75,7 +75,7 @@ namespace PlatformerStarter
             _showFPSText.SetPosition(new Vector2(0, 0));
             _showFPSText.Text = "";
             _showFPSText.Visible = true;
-            _showFPSText.Folder = (TorqueFolder)_devWindow;
+            _showFPSText.Folder = _devWindow;
 
             _lastFrameRate = framerate.CurrentFramerate;
             _previousAverageFrameRate = 0;
@@ -87,7 +87,7 @@ namespace PlatformerStarter
             _showMemText.SetPosition(new Vector2(0, 0));
             _showMemText.Text = "";
             _showMemText.Visible = true;
-            _showMemText.Folder = (TorqueFolder)_devWindow;
+            _showMemText.Folder = _devWindow;
 
             _showAvgMemText = new GUIText();
             _showAvgMemText.Name = "Memory:";
@@ -95,7 +95,7 @@ namespace PlatformerStarter
             _showAvgMemText.SetPosition(new Vector2(0, 0));
             _showAvgMemText.Text = "";
             _showAvgMemText.Visible = true;
-            _showAvgMemText.Folder = (TorqueFolder)_devWindow;
+            _showAvgMemText.Folder = _devWindow;
 
             _averageMemory = _previousAverageMemory = 0;
             _memCounter = 0;
@@ -112,14 +112,14 @@ namespace PlatformerStarter
             _thisOSText.Text = "";
             _thisOSText.SetPosition(new Vector2(0, 0));
             _thisOSText.Visible = true;
-            _thisOSText.Folder = (TorqueFolder)_devWindow;
+            _thisOSText.Folder = _devWindow;
             _thisOSText2 = new GUIText();
             _thisOSText2.Name = "OS2";
             _thisOSText2.Style = DevWindowText;
             _thisOSText2.SetPosition(new Vector2(0, 0));
             _thisOSText2.Text = "";
             _thisOSText2.Visible = true;
-            _thisOSText2.Folder = (TorqueFolder)_devWindow;
+            _thisOSText2.Folder = _devWindow;
         }
 
 
@@ -129,7 +129,7 @@ namespace PlatformerStarter
             {
                 // Passing false means no collection is forced. The byte count is divided into
                 // whole KB, so 5,000,000 bytes gives 4882.
-                long meminfo = (long)GC.GetTotalMemory(false);
+                long meminfo = GC.GetTotalMemory(false);
                 meminfo = meminfo / 1024; 
                 return meminfo;
             }
@@ -234,7 +234,7 @@ namespace PlatformerStarter
         protected double _lastFrameRate;
         protected double _averageFrameRate;
         protected double _previousAverageFrameRate;
-        protected double _sumLastTenFrames;
+        protected double _sumLastSixtyFrames;
         protected int _frameCounter;
         protected double _averageMemory;
         protected double _previousAverageMemory;
@@ -270,15 +270,15 @@ namespace PlatformerStarter
 
                 if (ShowFPS)
                 {
-                    _sumLastTenFrames += framerate.CurrentFramerate;
+                    _sumLastSixtyFrames += framerate.CurrentFramerate;
                     _frameCounter++;
                     // Averages cover blocks of 60 ticks, and the text changes only when a block
                     // ends, so it stays empty for the first 60 ticks. For example, a sum of 3540
                     // over 60 ticks gives an average of 59.
                     if (_frameCounter == 60)
                     {
-                        _averageFrameRate = _sumLastTenFrames / 60;
-                        _sumLastTenFrames = 0;
+                        _averageFrameRate = _sumLastSixtyFrames / 60;
+                        _sumLastSixtyFrames = 0;
                         _frameCounter = 0;
 
                         // A tie counts as rising and shows yellow. The first block is compared

@@ -446,7 +446,7 @@ namespace PlatformerStarter
                 Rectangle screen = thisPlatform.Screen;
 
                 DrawUtil.RectFill(new Vector2(screen.Left, screen.Top), new Vector2(
-                    Instance.thisPlatform.Screen.Right, (float)Instance.thisPlatform.Screen.Bottom), fadeColor);
+                    Instance.thisPlatform.Screen.Right, Instance.thisPlatform.Screen.Bottom), fadeColor);
             }
         }
 
@@ -464,8 +464,7 @@ namespace PlatformerStarter
             float x = (this.GraphicsDeviceManager.GraphicsDevice.Viewport.Width - tempTexture.Width) / 2;
             float y = (GraphicsDeviceManager.GraphicsDevice.Viewport.Height - tempTexture.Height) / 2;
 
-            Vector2 _center = new Vector2(x, y);
-            DrawUtil.Bitmap(PauseScreenMaterial, _center, BitmapFlip.None);
+            DrawUtil.Bitmap(PauseScreenMaterial, new Vector2(x, y), BitmapFlip.None);
         }
 
         protected override void BeginRun()
@@ -484,10 +483,10 @@ namespace PlatformerStarter
 
             // The start level loads before the scene view becomes the canvas content.
             Instance.SceneLoader.Load("data\\levels\\" + startLevelString);
-            GUIStyle temp = new GUIStyle();
+            GUIStyle sceneStyle = new GUIStyle();
             GUISceneview scene = new GUISceneview();
             scene.Name = "PlayScreen";
-            scene.Style = temp;
+            scene.Style = sceneStyle;
             GUICanvas.Instance.SetContentControl(scene);
 
             if (GameSettings.GetStringValue("DisableLog") == "true")
@@ -603,11 +602,9 @@ namespace PlatformerStarter
                 get
                 {
                     graphics = Game.Instance.GraphicsDeviceManager;
-                    Rectangle temp = new Rectangle();
                     // This is rebuilt from the current viewport on each call, so it follows
                     // resolution changes.
-                    temp = new Rectangle(graphics.GraphicsDevice.Viewport.X, graphics.GraphicsDevice.Viewport.Y, graphics.GraphicsDevice.Viewport.Width, graphics.GraphicsDevice.Viewport.Height);
-                    return temp;
+                    return new Rectangle(graphics.GraphicsDevice.Viewport.X, graphics.GraphicsDevice.Viewport.Y, graphics.GraphicsDevice.Viewport.Width, graphics.GraphicsDevice.Viewport.Height);
                 }
             }
             /// <summary>
@@ -617,9 +614,8 @@ namespace PlatformerStarter
             {
                 get 
                 {
-                    T2DSceneCamera temp = new T2DSceneCamera();
-                    temp = T2DSceneGraph.Instance.Camera as T2DSceneCamera;
-                    return temp.CameraAspectRatio; 
+                    T2DSceneCamera camera = T2DSceneGraph.Instance.Camera as T2DSceneCamera;
+                    return camera.CameraAspectRatio; 
                 }
             }
 
@@ -630,9 +626,8 @@ namespace PlatformerStarter
             {
                 get
                 {
-                    T2DSceneCamera temp = new T2DSceneCamera();
-                    temp = T2DSceneGraph.Instance.Camera as T2DSceneCamera;
-                    return temp.Extent;
+                    T2DSceneCamera camera = T2DSceneGraph.Instance.Camera as T2DSceneCamera;
+                    return camera.Extent;
                 }
             }
 
@@ -669,11 +664,7 @@ namespace PlatformerStarter
             /// <param name="_inputVec">The position at the center of the frame</param>
             public Vector2 ConvertCoordsToSafeFrame(Vector2 _inputVec)
             {
-                Vector2 _newVec = new Vector2();
-
-                _newVec = _inputVec;
-
-                return _newVec;
+                return _inputVec;
             }
         }
         #endregion
