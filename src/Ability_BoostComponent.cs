@@ -111,14 +111,14 @@ namespace PlatformerStarter
          base.CopyTo(obj);
          // Copies by reference, so a clone and its source share the same BoostSound list and
          // animation data.
-         Ability_BoostComponent btscComponent = obj as Ability_BoostComponent;
-         btscComponent.BoostAnim = this.BoostAnim;
-         btscComponent.BoostSound = this.BoostSound;
-         btscComponent.BoostForce = this.BoostForce;
-         btscComponent.VerticalBoostForce = this.VerticalBoostForce;
-         btscComponent.BoostTimeout = this.BoostTimeout;
-         btscComponent.BoostDuration = this.BoostDuration;
-         btscComponent.BoostOnRetrigger = this.BoostOnRetrigger;
+         Ability_BoostComponent copy = obj as Ability_BoostComponent;
+         copy.BoostAnim = this.BoostAnim;
+         copy.BoostSound = this.BoostSound;
+         copy.BoostForce = this.BoostForce;
+         copy.VerticalBoostForce = this.VerticalBoostForce;
+         copy.BoostTimeout = this.BoostTimeout;
+         copy.BoostDuration = this.BoostDuration;
+         copy.BoostOnRetrigger = this.BoostOnRetrigger;
       }
 
       /// <summary>

@@ -178,8 +178,7 @@ namespace PlatformerStarter
             // sound is "".
             if(_jumpSoundList.Count == 0)
             {
-                soundList sl = new soundList();
-                _jumpSoundList.Add(sl);
+                _jumpSoundList.Add(new soundList());
             }
             
             // Set the Jump Ability flag in the Actor WorldComponent true.

@@ -169,14 +169,12 @@ namespace PlatformerStarter
 			// Only the first link point and sound are used, so make sure each list has at least one entry.
 			if (_meleeLinkList.Count == 0)
 			{
-				linkList temp = new linkList();
-				_meleeLinkList.Add(temp);	
+				_meleeLinkList.Add(new linkList());	
 			}
 
 			if (_meleeSoundList.Count == 0)
 			{
-				soundList temp = new soundList();
-				_meleeSoundList.Add(temp);
+				_meleeSoundList.Add(new soundList());
 			}
 
 			// The owner must carry an Actor_WorldComponent. Settings are pushed to it once, here,

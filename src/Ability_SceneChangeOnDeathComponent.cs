@@ -32,10 +32,10 @@ namespace PlatformerStarter
 		public override void CopyTo(TorqueComponent obj)
 		{
 			base.CopyTo(obj);
-            Ability_SceneChangeOnDeathComponent t2dAttack = obj as Ability_SceneChangeOnDeathComponent;
+            Ability_SceneChangeOnDeathComponent copy = obj as Ability_SceneChangeOnDeathComponent;
             // Lists are reference types, so the copy shares this same list instance rather than
             // getting its own.
-            t2dAttack.DeathScene = this.DeathScene;
+            copy.DeathScene = this.DeathScene;
 		}
 		#endregion
 

@@ -250,7 +250,7 @@ namespace PlatformerStarter
 
 			_owner = owner as T2DSceneObject;
 
-			this._aiController.PossessMover(this as MoveComponent);
+			this._aiController.PossessMover(this);
 
 			if (_actor.Components.FindComponent<T2DWorldLimitComponent>() != null)
 			{

@@ -172,10 +172,10 @@ namespace PlatformerStarter
         {
             base.CopyTo(obj);
 
-            Actor_AIWalk eac = obj as Actor_AIWalk; // declare new object
+            Actor_AIWalk copy = obj as Actor_AIWalk; // declare new object
             // Only the initial state is copied here; fields copied by the base class are left to
             // it. The cast assumes the target is an Actor_AIWalk.
-            eac.InitialAIState = InitialAIState; // copy object
+            copy.InitialAIState = InitialAIState; // copy object
         }
 
         #endregion

@@ -185,7 +185,7 @@ namespace PlatformerStarter
             _spawning = false;
 
             // Spawn the Player onto the screen
-            FSM.Instance.SetState(_animationManager as IFSMObject, "spawn");
+            FSM.Instance.SetState(_animationManager, "spawn");
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace PlatformerStarter
             }
 
             //Make the Player Spawn
-            FSM.Instance.SetState(_animationManager as IFSMObject, "spawn");
+            FSM.Instance.SetState(_animationManager, "spawn");
 
             // The HUD is switched on every time a player registers, including after level loads.
             Game.Instance._hudLoader.HUDIsActive(true);

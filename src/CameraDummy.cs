@@ -95,8 +95,8 @@ public class CameraDummy : TorqueComponent, ITickObject
       velX = melPhysics.VelocityX;
       velY = melPhysics.VelocityY;
 
-      posX = (float)mel.Position.X;
-      posY = (float)mel.Position.Y;
+      posX = mel.Position.X;
+      posY = mel.Position.Y;
 
       SceneObject.Position = mel.Position;
 
@@ -185,8 +185,8 @@ public class CameraDummy : TorqueComponent, ITickObject
        DevConsole.Log("CameraDummy: Found Mel!");
        SceneObject.Position = mel.Position;
 
-       posX = (float)mel.Position.X;
-       posY = (float)mel.Position.Y;
+       posX = mel.Position.X;
+       posY = mel.Position.Y;
 
        T2DSceneCamera iCam = T2DSceneGraph.Instance.Camera as T2DSceneCamera;
        // The camera follows the dummy through a mount with force, so the dummy's own movement is

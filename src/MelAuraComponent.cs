@@ -315,7 +315,7 @@ namespace PlatformerStarter
         /// </summary>
         public virtual void ProcessTick(Move move, float dt)
         {
-            ActorComponent actor = SceneObject.Components.FindComponent<ActorComponent>() as ActorComponent;
+            ActorComponent actor = SceneObject.Components.FindComponent<ActorComponent>();
             if (actor == null) return;
             if (_tickDown)
             {

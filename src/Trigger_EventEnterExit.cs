@@ -147,7 +147,7 @@ namespace PlatformerStarter
             // start nor refresh the stay.
             if (_triggerType == TriggerType.SelectedOnly)
             {
-                if (!((TorqueObject)theirObject).TestObjectType(_triggerWith))
+                if (!theirObject.TestObjectType(_triggerWith))
                 {
                     return;
                 }
