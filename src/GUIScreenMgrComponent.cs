@@ -122,8 +122,7 @@ namespace PlatformerStarter
             // range.
             if (_nextSceneList.Count == 0)
             {
-                stringList tmp = new stringList();
-                _nextSceneList.Add(tmp);
+                _nextSceneList.Add(new stringList());
             }
 
             // Only the first entry of the list is used.

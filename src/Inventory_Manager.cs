@@ -220,14 +220,14 @@ namespace PlatformerStarter
             // inventories.
             foreach (Pickup_Inventory.InventoryModifier p in invMod)
             {
-                bool flag = false;
+                bool skip = false;
                 T2DSceneObject tActor = p.Object;
                 // A modifier without an actor is skipped with a warning; the rest of the list
                 // still runs.
                 if (tActor == null)
                 {
                     DevConsole.Warning("No actor specified, cannot alter a nonexistant actor's inventory");
-                    flag = true;
+                    skip = true;
                 }
 
                 // An actor carrying Actor_PlayerComponent is swapped for the game's current player
@@ -235,19 +235,19 @@ namespace PlatformerStarter
                 if (tActor != null && tActor.Components.FindComponent<Actor_PlayerComponent>() != null)
                     tActor = Game.Instance.GetPlayerActor(false);
 
-                Inventory_Manager invMan = new Inventory_Manager();
-                if (!flag)
+                Inventory_Manager invMan = null;
+                if (!skip)
                 {
                     invMan = tActor.Components.FindComponent<Inventory_Manager>();
 
                     if (invMan == null)
                     {
                         DevConsole.Warning("No Inventory_Manager component found on actor '" + tActor.Name + "'.");
-                        flag = true;
+                        skip = true;
                     }
                 }
 
-                if (!flag)
+                if (!skip)
                 {
                     bool foundItem = false;
                     foreach (InventorySlot i in invMan.Inventory)
@@ -327,12 +327,12 @@ namespace PlatformerStarter
         public override void CopyTo(TorqueComponent obj)
         {
             base.CopyTo(obj);
-            Inventory_Manager b = obj as Inventory_Manager;
+            Inventory_Manager copy = obj as Inventory_Manager;
             // The copy gets its own copy of each slot, so a count changed on one does not show on
             // the other.
-            b.Inventory = new List<InventorySlot>();
+            copy.Inventory = new List<InventorySlot>();
             foreach (InventorySlot slot in this.Inventory)
-                b.Inventory.Add(slot.Copy());
+                copy.Inventory.Add(slot.Copy());
         }
 
         protected override bool _OnRegister(TorqueObject owner)

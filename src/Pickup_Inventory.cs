@@ -187,12 +187,12 @@ namespace PlatformerStarter
         public override void CopyTo(TorqueComponent obj)
         {
             base.CopyTo(obj);
-            Pickup_Inventory b = obj as Pickup_Inventory;
+            Pickup_Inventory copy = obj as Pickup_Inventory;
             // The copy shares the same InventoryMod list. _falling is not copied, so every copy
             // starts out falling.
-            b.InventoryMod = this.InventoryMod;
-            b.Gravity = this.Gravity;
-            b.PlayerOnly = this.PlayerOnly;
+            copy.InventoryMod = this.InventoryMod;
+            copy.Gravity = this.Gravity;
+            copy.PlayerOnly = this.PlayerOnly;
         }
 
         /// <summary>

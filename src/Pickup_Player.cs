@@ -173,11 +173,11 @@ namespace PlatformerStarter
         public override void CopyTo(TorqueComponent obj)
         {
             base.CopyTo(obj);
-            Pickup_Player b = obj as Pickup_Player;
+            Pickup_Player copy = obj as Pickup_Player;
             // The copy shares the same modifier list. _falling is not copied, so every copy starts
             // out falling.
-            b.PlayerInventory = this.PlayerInventory;
-            b.Gravity = this.Gravity;
+            copy.PlayerInventory = this.PlayerInventory;
+            copy.Gravity = this.Gravity;
         }
 
         /// <summary>

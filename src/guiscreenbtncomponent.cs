@@ -147,7 +147,7 @@ namespace PlatformerStarter
                 {
                     // Exiting takes priority over any scene name set on the same button.
                     if (_buttonList[i]._exitGame)
-                        ((Microsoft.Xna.Framework.Game)Game.Instance).Exit();
+                        Game.Instance.Exit();
                     else if (_buttonList[i].NextScene[0].NextScene != null)
                     {
                         // Only the scene name is set; EndFade starts the fade-out, and the
@@ -179,8 +179,7 @@ namespace PlatformerStarter
             // Declare our process list interest
             if(_nextSceneList.Count == 0)
             {
-                stringList nextScene = new stringList();
-                _nextSceneList.Add(nextScene);
+                _nextSceneList.Add(new stringList());
             }
 
             ProcessList.Instance.AddTickCallback(Owner, this);

@@ -87,7 +87,7 @@ namespace PlatformerStarter
                 _bLoadNewScene = false;
                 if (_exitGame)
                 {
-                    ((Game)Game.Instance).Exit();
+                    Game.Instance.Exit();
                     return;
                 }
                 else
